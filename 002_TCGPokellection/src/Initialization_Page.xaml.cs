@@ -1,7 +1,6 @@
 using CommunityToolkit.Maui.Views;
 using DataLibrary;
 using System.Threading.Tasks;
-using TCGPokellection.Access;
 
 namespace TCGPokellection;
 
@@ -23,7 +22,7 @@ public partial class InitializationPage : ContentPage
 
 	private async void Init()
 	{
-		App.app_controller.SaveActivity(ACTIVITIES.INITIALIZE_APP);
+		App.app_controller.SaveActivity(ACTIVITIES.App_Open);
 
         // Waits a second so Window is attached and sized before its width and height are read.
         await Task.Delay(1000);

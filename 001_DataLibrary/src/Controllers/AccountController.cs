@@ -662,20 +662,19 @@ namespace DataLibrary.Controllers
                 }
                 string sql_get_cards_from_list = "SELECT * FROM tcg_cards WHERE " + sql_card_ids;
 
-                // Get an updated the cards
-                var cards = await data_access.LoadData<ListCardsModel, dynamic>(sql_get_cards_from_list, sql_params);
+                // Load the current rows of the list's cards
+                var cards = await data_access.LoadData<CardsModel, dynamic>(sql_get_cards_from_list, sql_params);
 
-                // Update the list cards with fresh values
-                foreach (var card in list.Cards)
+                // Copy each fetched row's prices onto the list cards with the same product id and subType
+                foreach (var card in cards)
                 {
-                    var cardToUpdate = list.Cards.FirstOrDefault(x => x.Card.tcg_cards_product_id == card.Card.tcg_cards_product_id && x.Card.tcg_cards_subType == card.Card.tcg_cards_subType);
-                    if (cardToUpdate is not null)
+                    foreach (var cardToUpdate in list.Cards.Where(x => x.Card.tcg_cards_product_id == card.tcg_cards_product_id && x.Card.tcg_cards_subType == card.tcg_cards_subType))
                     {
-                        cardToUpdate.Card.tcg_cards_price_directLow = card.Card.tcg_cards_price_directLow;
-                        cardToUpdate.Card.tcg_cards_price_low = card.Card.tcg_cards_price_low;
-                        cardToUpdate.Card.tcg_cards_price_mid = card.Card.tcg_cards_price_mid;
-                        cardToUpdate.Card.tcg_cards_price_high = card.Card.tcg_cards_price_high;
-                        cardToUpdate.Card.tcg_cards_price_market = card.Card.tcg_cards_price_market;
+                        cardToUpdate.Card.tcg_cards_price_directLow = card.tcg_cards_price_directLow;
+                        cardToUpdate.Card.tcg_cards_price_low = card.tcg_cards_price_low;
+                        cardToUpdate.Card.tcg_cards_price_mid = card.tcg_cards_price_mid;
+                        cardToUpdate.Card.tcg_cards_price_high = card.tcg_cards_price_high;
+                        cardToUpdate.Card.tcg_cards_price_market = card.tcg_cards_price_market;
                     }
                 }
             }

@@ -64,13 +64,13 @@ namespace DataLibrary.Controllers
         /// Any exception while fetching the probe page counts as offline; the three strings are the
         /// title, message and button text for an alert.
         /// </summary>
-        public async Task<(bool isOnline, string title, string message, string cancelMsg)> IsConnectedToInternet()
+        public async Task<(bool isConnected, string errorTitle, string errorMsg, string errorBtn)> IsConnectedToInternet()
         {
             using (var client = new HttpClient())
             {
                 try
                 {
-                    await client.GetStreamAsync("https://www.google.com");
+                    await client.GetStreamAsync(Environment.GetEnvironmentVariable("TCG_CONNECTION_CHECK_URL") ?? "https://www.google.com");
                     return (true, "", "", "");
                 }
                 catch

@@ -101,9 +101,9 @@ public partial class Popup_CreateAccount_Page : Popup
             App.account_controller.LoadCollection_FromDB();
             await App.account_controller.LoadLists_FromDB();
             await Toast.Make("Account successfully created!", textSize: 14).Show();
-            var result = new Result<string>("success");
+            var result = new PopupResult<string>("success");
 
-            App.app_controller.SaveActivity(ACTIVITIES.SIGNED_IN, 
+            App.app_controller.SaveActivity(ACTIVITIES.Account_Created, 
                                             $"{App.account_controller.User.Email}");
             
             await CloseAsync(result);
@@ -128,7 +128,7 @@ public partial class Popup_CreateAccount_Page : Popup
 
         PageBusy = true;
         // The "goto_signin" result lets the caller tell this apart from a "success" close.
-        var result = new Result<string>("goto_signin");
+        var result = new PopupResult<string>("goto_signin");
 		Close(result);
     }
 

@@ -94,7 +94,7 @@ public partial class Popup_DeleteAccount_Page
 
             // The log entry is written only after a successful deletion; a null email is logged as
             // an empty string.
-            App.app_controller.SaveActivity(ACTIVITIES.DELETE_ACCOUNT, user_email ?? "");
+            App.app_controller.SaveActivity(ACTIVITIES.Account_Deleted, user_email ?? "");
 
             await Shell.Current.GoToAsync("..");
         }

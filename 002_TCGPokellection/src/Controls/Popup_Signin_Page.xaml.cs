@@ -93,7 +93,7 @@ public partial class Popup_Signin_Page : Popup
             App.account_controller.LoadCollection_FromDB();
             await App.account_controller.LoadLists_FromDB();
             PopupResult<string> result = new PopupResult<string>("success");
-            App.app_controller.SaveActivity(DataLibrary.ACTIVITIES.signin, (App.account_controller.User.Email ?? ""));
+            App.app_controller.SaveActivity(DataLibrary.ACTIVITIES.Login, (App.account_controller.User.Email ?? ""));
             // How the popup closes depends on the page beneath: ManageAccountPage receives a
             // "success" result, SetsPage refreshes its collection value, and any other page leaves
             // this popup open.

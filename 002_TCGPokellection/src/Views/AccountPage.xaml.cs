@@ -125,7 +125,7 @@ public partial class AccountPage : ContentPage
             //Save activity with email/name
             var name = App.account_controller.User.Email;
             App.account_controller.Signout();
-            App.app_controller.SaveActivity(DataLibrary.ACTIVITIES.ACCOUNT_SIGNOUT, name ?? "");
+            App.app_controller.SaveActivity(DataLibrary.ACTIVITIES.Logout, name ?? "");
 
             await Shell.Current.GoToAsync("..");
         }

@@ -55,7 +55,7 @@ public partial class ExpansionsPage : ContentPage, IQueryAttributable
             AdContainer.Add(adView);
 
             //track
-            App.app_controller.SaveActivity(ACTIVITIES.SCREENEVENT, "Page: ExpansionsPage");
+            App.app_controller.SaveActivity(ACTIVITIES.Advertisement_Banner, "Page: ExpansionsPage");
         }
     }
 

@@ -1,7 +1,6 @@
 namespace TCGPokellection.Views;
 
 using DataLibrary.Models;
-using DataLibrary.Abstraction.UserController;
 using DataLibrary;
 
 using System.Collections.ObjectModel;
@@ -104,7 +103,7 @@ public partial class ListsPage : ContentPage
             AdContainer.Add(myAdView);
 
             //Save activity log
-            App.app_controller.SaveActivity(ACTIVITIES.PAGE_VISIT, "Page: ListsPage");
+            App.app_controller.SaveActivity(ACTIVITIES.Advertisement_Banner, "Page: ListsPage");
         }
 
     }

@@ -95,7 +95,7 @@ public partial class SetsPage : ContentPage
 
 			AdContainer.Add(ad);
 
-			App.app_controller.SaveActivity(ACTIVITIES.LoadPage_Ad, "Page: SetsPage");
+			App.app_controller.SaveActivity(ACTIVITIES.Advertisement_Banner, "Page: SetsPage");
 		}
 	}
 
@@ -152,7 +152,7 @@ public partial class SetsPage : ContentPage
 			{ nameof(set), set },
 			{ "load_expansion_data", true },
 		});
-		App.app_controller.AdActionClicked(AD_ACTIONS.ChangePage_GoTo);
+		App.app_controller.AdActionClicked(1);
 
 		PageBusy = false;
 	}

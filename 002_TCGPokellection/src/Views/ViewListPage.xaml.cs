@@ -73,6 +73,8 @@ public partial class ViewListPage : ContentPage, IQueryAttributable
 		InitializeComponent();
 		BindingContext = this;
 
+        CardList_SFListView.ItemTemplate = new DataTemplate(CreateCardListItem);
+        CardList_SFListView.FooterTemplate = CreateFooterTemplate();
     }
 
 	async Task Init()
@@ -232,7 +234,7 @@ public partial class ViewListPage : ContentPage, IQueryAttributable
             };
             AdContainer.Add(ad);
 
-            App.app_controller.SaveActivity(ACTIVITIES.AD_VIEWED, $"Page: {nameof(ViewListPage)}");
+            App.app_controller.SaveActivity(ACTIVITIES.Advertisement_Banner, $"Page: {nameof(ViewListPage)}");
         }
     }
 
