@@ -31,10 +31,15 @@ public static class Host
             var app = createApp();
             context = new MauiContext(new Services(app.Services));
             var application = app.Services.GetRequiredService<IApplication>();
+            var app_handler = new AppHandler();
+            app_handler.SetMauiContext(context);
+            ((Application)application).Handler = app_handler;
             Window = (Window)application.CreateWindow(new ActivationState(context));
             var handler = new WindowHandler();
             handler.SetMauiContext(context);
             Window.Handler = handler;
+            // Every page gets its handler as it joins the window, pushed pages too.
+            Window.DescendantAdded += (s, e) => { if (e.Element is Page page) Attach(page); };
             if (Window.Page is Shell shell)
             {
                 shell.Navigated += (s, e) => Show(shell);
@@ -105,6 +110,12 @@ public static class Host
         var reply = Replies.TryDequeue(out var r) ? r : null;
         Console.WriteLine($"[dialog] {shown} -> {reply ?? "(cancel)"}");
         return Task.FromResult(reply);
+    }
+
+    class AppHandler : ElementHandler<IApplication, object>
+    {
+        public AppHandler() : base(ElementMapper) { }
+        protected override object CreatePlatformElement() => new();
     }
 
     class WindowHandler : ElementHandler<IWindow, object>
