@@ -175,8 +175,8 @@ public partial class Popup_AddCardToListPage : Popup
 				// if card has had a change in condition
                 if (original_card.Condition != clone_card.Condition)
 				{
-					await App.account_controller.RemoveCardFromList(List, clone_card);
-					await App.account_controller.AddCardToList(List, existing_card);
+					List.Cards.Remove(existing_card);
+					Card.Quantity += existing_card.Quantity;
                 }
 				else { existing_card.Quantity = Card.Quantity; }
 			}
