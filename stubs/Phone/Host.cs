@@ -102,6 +102,9 @@ public static class Host
         var handler = new PageHandler();
         handler.SetMauiContext(context);
         page.Handler = handler;
+        // A phone falls back to the app's context for views of a page that left (animations of a
+        // popped page go on); here a restart leaves the app briefly without one: keep the page's.
+        HandlerProperties.SetDisconnectPolicy(page, HandlerDisconnectPolicy.Manual);
     }
 
     static Task<string> Answer(string shown)
