@@ -30,9 +30,12 @@ public abstract class AppTest : DbTest
     {
         await Ui(() => { foreach (var popup in PopupExtensions.OpenPopups) popup.Close(); });
         Host.Replies.Clear();
-        Environment.SetEnvironmentVariable("TCG_CONNECTION_CHECK_URL", online ? online_url : "http://127.0.0.1:9/");
+        Connection(online);
         await Host.Start(MauiProgram.CreateMauiApp);
     }
+
+    /// <summary>Puts the phone on line (the connection check answers) or off line.</summary>
+    protected static void Connection(bool up) => Environment.SetEnvironmentVariable("TCG_CONNECTION_CHECK_URL", up ? online_url : "http://127.0.0.1:9/");
 
     protected static Task Ui(Action action) => Device.Run(action);
     protected static Task<T> Ui<T>(Func<T> func) => Device.Run(func);

@@ -1,5 +1,4 @@
 // The browse pages (sets, expansions) driven on the stand-in phone with the sample data.
-using System.Net;
 using DataLibrary.Models;
 using Phone;
 using Syncfusion.Maui.ListView;
@@ -30,11 +29,7 @@ static class Screen
 [Collection("Database")]
 public class BrowseTests : AppTest
 {
-    const string SV = "Scarlet & Violet", SWSH = "Sword & Shield", Offline = "http://127.0.0.1:9/";
-    static readonly string online_url;
-    static readonly HttpListener online = Serve("ok"u8.ToArray(), out online_url);
-
-    static void Connection(bool up) => Environment.SetEnvironmentVariable("TCG_CONNECTION_CHECK_URL", up ? online_url : Offline);
+    const string SV = "Scarlet & Violet", SWSH = "Sword & Shield";
 
     /// <summary>Owns 2 Koraidon ex (2.50), a Meowscarada ex (3.00), a booster box (a product) and a Zacian V (1.20).</summary>
     static Task Collect() => Ui(() =>

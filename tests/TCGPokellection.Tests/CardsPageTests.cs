@@ -13,7 +13,7 @@ public class CardsPageTests : AppTest
 {
     /// <summary>A row of the page's list, found by its item.</summary>
     static View Row<T>(Page page, Func<T, bool> match) =>
-        Host.FindAll<View>(Host.FindAll<SfListView>(page)[0]).First(v => v.BindingContext is T item && match(item) && v.Parent?.Parent is ScrollView);
+        Screen.Rows<T>(Host.FindAll<SfListView>(page)[0]).First(v => match((T)v.BindingContext));
 
     /// <summary>Taps the set, then the expansion, as a person would from the sets page.</summary>
     static async Task<CardsPage> OpenCards(string set, string expansion)
