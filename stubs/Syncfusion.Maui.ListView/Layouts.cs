@@ -1,34 +1,23 @@
-// Stand-in for Syncfusion.Maui.ListView: the list view's layouts and option enums.
+// Stand-in for Syncfusion.Maui.ListView: the list view's layout and option enums.
 using Microsoft.Maui.Controls;
 
 namespace Syncfusion.Maui.ListView;
 
-/// <summary>How items are placed: <see cref="LinearLayout"/> (one per line) or <see cref="GridLayout"/>.</summary>
 public abstract class ItemsLayout : BindableObject
 {
-    /// <summary>Items per line.</summary>
-    internal abstract int Span { get; }
 }
 
-public class LinearLayout : ItemsLayout
-{
-    internal override int Span => 1;
-}
-
+/// <summary>Places SpanCount items on each line.</summary>
 public class GridLayout : ItemsLayout
 {
     public static readonly BindableProperty SpanCountProperty =
-        BindableProperty.Create(nameof(SpanCount), typeof(int), typeof(GridLayout), 2,
-            validateValue: (b, v) => (int)v >= 1);
+        BindableProperty.Create(nameof(SpanCount), typeof(int), typeof(GridLayout), 2);
 
-    /// <summary>Items per line (columns when vertical).</summary>
     public int SpanCount
     {
         get => (int)GetValue(SpanCountProperty);
         set => SetValue(SpanCountProperty, value);
     }
-
-    internal override int Span => SpanCount;
 }
 
 public enum AutoFitMode
@@ -36,27 +25,19 @@ public enum AutoFitMode
     /// <summary>Each item gets ItemSize.</summary>
     None,
     /// <summary>Each item is as tall as its content.</summary>
-    Height,
-    /// <summary>As Height, and follows its content's changes.</summary>
     DynamicHeight
 }
 
-/// <summary>What a tap on an item does to the selection.</summary>
+/// <summary>What a tap on an item does: nothing, or select it.</summary>
 public enum ListViewSelectionMode
 {
     None,
-    Single,
-    /// <summary>As Single; tapping the selected item again clears the selection.</summary>
-    SingleDeselect,
-    Multiple
+    Single
 }
 
 public enum LoadMoreOption
 {
     None,
-    /// <summary>A "Load More" button follows the items.</summary>
-    Manual,
     /// <summary>LoadMoreCommand runs when the list is scrolled to its end.</summary>
-    Auto,
     AutoOnScroll
 }
