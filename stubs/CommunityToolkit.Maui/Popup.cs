@@ -37,9 +37,8 @@ public class Popup : ContentView
     /// Closing a popup that is not shown does nothing.</summary>
     public void Close(object? result = null) => PopupExtensions.Dismiss(this, result);
 
-    public Task CloseAsync(object? result = null, CancellationToken token = default)
+    public Task CloseAsync(object? result = null)
     {
-        token.ThrowIfCancellationRequested();
         PopupExtensions.Dismiss(this, result);
         return Task.CompletedTask;
     }
@@ -51,6 +50,4 @@ public class PopupResult<T>
     public PopupResult(T action) => Action = action;
 
     public T Action { get; }
-
-    public override string ToString() => $"PopupResult({Action})";
 }

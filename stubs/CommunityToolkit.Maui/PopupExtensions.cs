@@ -19,18 +19,10 @@ public static class PopupExtensions
 
     /// <summary>Shows the popup over the page; completes with the result it is closed with
     /// (null when closed without one).</summary>
-    public static Task<object?> ShowPopupAsync(this Page page, Popup popup, CancellationToken token = default)
-    {
-        var shown = Show(page, popup);
-        if (token.CanBeCanceled)
-            token.Register(() => { if (!shown.Task.IsCompleted) MainThreadClose(popup); });
-        return shown.Task;
-    }
+    public static Task<object?> ShowPopupAsync(this Page page, Popup popup) => Show(page, popup).Task;
 
     static TaskCompletionSource<object?> Show(Page page, Popup popup)
     {
-        ArgumentNullException.ThrowIfNull(page);
-        ArgumentNullException.ThrowIfNull(popup);
         if (popup.Shown != null)
             throw new InvalidOperationException($"{popup.GetType().Name} is already shown");
 
@@ -43,15 +35,6 @@ public static class PopupExtensions
         lock (open) open.Add(popup);
         Console.WriteLine($"[popup] shown {popup.GetType().Name}");
         return shown;
-    }
-
-    static void MainThreadClose(Popup popup)
-    {
-        var dispatcher = popup.Dispatcher;
-        if (dispatcher != null && dispatcher.IsDispatchRequired)
-            dispatcher.Dispatch(() => Dismiss(popup, null));
-        else
-            Dismiss(popup, null);
     }
 
     internal static void Dismiss(Popup popup, object? result)

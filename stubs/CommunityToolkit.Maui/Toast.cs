@@ -11,10 +11,7 @@ namespace CommunityToolkit.Maui.Core
 
     public interface IToast
     {
-        string Text { get; }
-        ToastDuration Duration { get; }
-        double TextSize { get; }
-        Task Show(CancellationToken token = default);
+        Task Show();
     }
 }
 
@@ -30,25 +27,18 @@ namespace CommunityToolkit.Maui.Alerts
             get { lock (shown) return shown.ToArray(); }
         }
 
-        Toast(string text, ToastDuration duration, double textSize)
-        {
-            Text = text;
-            Duration = duration;
-            TextSize = textSize;
-        }
+        readonly string text;
 
-        public string Text { get; }
-        public ToastDuration Duration { get; }
-        public double TextSize { get; }
+        Toast(string text) => this.text = text;
 
+        /// <summary>Headless, the duration and text size change nothing.</summary>
         public static IToast Make(string text, ToastDuration duration = ToastDuration.Short, double textSize = 14)
-            => new Toast(text ?? string.Empty, duration, textSize);
+            => new Toast(text ?? string.Empty);
 
-        public Task Show(CancellationToken token = default)
+        public Task Show()
         {
-            token.ThrowIfCancellationRequested();
-            lock (shown) shown.Add(Text);
-            Console.WriteLine($"[toast] {Text}");
+            lock (shown) shown.Add(text);
+            Console.WriteLine($"[toast] {text}");
             return Task.CompletedTask;
         }
     }
