@@ -41,15 +41,41 @@ public class AccountPageTests : UserTest
             await Until(() => !Open(popup) && page.UserLoggedIn);
             var created = App.account_controller.User.Created;
             Assert.NotEqual(default, created);
-            var labels = await Ui(() => Host.FindAll<Label>(page).Where(l => l.IsVisible && l.Parent is VisualElement { IsVisible: true }).Select(l => l.Text).ToList());
-            Assert.Contains(account.User.Email, labels);
-            Assert.Contains($"Member since: {created:MMM dd, yyyy}", labels);
+            await ShowsAccount(page, account.User.Email, created);
 
             await Ui(() => Click(page, "Edit"));
             var account_page = await Page<AccountPage>();
             Assert.Equal(account.User.Email, account_page.User.Email);
         }
         finally { await account.DeleteAccount(); }
+    }
+
+    static async Task ShowsAccount(ManageAccountPage page, string email, DateTime created)
+    {
+        var labels = await Ui(() => Host.FindAll<Label>(page).Where(l => l.IsVisible && l.Parent is VisualElement { IsVisible: true }).Select(l => l.Text).ToList());
+        Assert.Contains(email, labels);
+        Assert.Contains($"Member since: {created:MMM dd, yyyy}", labels);
+    }
+
+    [Fact]
+    public async Task Settings_SignedOut_CreateAccountFromTheSignInPopup_ThenShowsTheNewAccount()
+    {
+        string email = NewEmail();
+        try
+        {
+            await Start();
+            var page = await Settings();
+            int shown = PopupExtensions.OpenPopups.OfType<Popup_Signin_Page>().Count();
+            await Ui(() => Click(page, "Sign-in/Create Account"));
+            await Until(() => PopupExtensions.OpenPopups.OfType<Popup_Signin_Page>().Count() == shown + 1);
+            await Ui(() => TapText(PopupExtensions.OpenPopups.OfType<Popup_Signin_Page>().Last(), "No account yet? Create one"));
+            var popup = await Shown<Popup_CreateAccount_Page>();
+
+            await Ui(() => { Field(popup, "Email_Entry").Text = email; Field(popup, "Password_Entry").Text = Password; Field(popup, "ConfirmPassword_Entry").Text = Password; Click(popup, "Create Account"); });
+            await Until(() => !Open(popup) && page.UserLoggedIn);
+            await ShowsAccount(page, email, App.account_controller.User.Created);
+        }
+        finally { await Remove(email); }
     }
 
     [Fact]

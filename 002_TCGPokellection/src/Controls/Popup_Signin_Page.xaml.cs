@@ -134,9 +134,9 @@ public partial class Popup_Signin_Page : Popup
     {
         if (PageBusy) { return; }
         PageBusy = true;
-        // On AccountPage the caller receives "goto_create_account" and handles the navigation;
+        // On ManageAccountPage the caller receives "goto_create_account" and handles the navigation;
         // elsewhere this popup opens the create-account popup itself.
-        if (Shell.Current.CurrentPage.GetType() == typeof(AccountPage))
+        if (Shell.Current.CurrentPage.GetType() == typeof(ManageAccountPage))
         {
             PopupResult<string> result = new PopupResult<string>("goto_create_account");
             Close(result);
