@@ -32,9 +32,6 @@ public class EventToCommandBehavior : Behavior<VisualElement>
     public static readonly BindableProperty CommandProperty =
         BindableProperty.Create(nameof(Command), typeof(ICommand), typeof(EventToCommandBehavior));
 
-    public static readonly BindableProperty CommandParameterProperty =
-        BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(EventToCommandBehavior));
-
     static readonly MethodInfo onEventMethod =
         typeof(EventToCommandBehavior).GetMethod(nameof(OnEvent), BindingFlags.Instance | BindingFlags.NonPublic)!;
 
@@ -52,12 +49,6 @@ public class EventToCommandBehavior : Behavior<VisualElement>
     {
         get => (ICommand)GetValue(CommandProperty);
         set => SetValue(CommandProperty, value);
-    }
-
-    public object CommandParameter
-    {
-        get => GetValue(CommandParameterProperty);
-        set => SetValue(CommandParameterProperty, value);
     }
 
     protected override void OnAttachedTo(VisualElement bindable)
@@ -85,8 +76,7 @@ public class EventToCommandBehavior : Behavior<VisualElement>
         Unsubscribe();
         if (element == null || string.IsNullOrEmpty(EventName))
             return;
-        eventInfo = element.GetType().GetRuntimeEvent(EventName)
-            ?? throw new ArgumentException($"{element.GetType().Name} has no event named {EventName}");
+        eventInfo = element.GetType().GetRuntimeEvent(EventName)!;
         handler = Delegate.CreateDelegate(eventInfo.EventHandlerType!, this, onEventMethod);
         eventInfo.AddEventHandler(element, handler);
     }
@@ -101,9 +91,8 @@ public class EventToCommandBehavior : Behavior<VisualElement>
 
     void OnEvent(object? sender, EventArgs e)
     {
-        var parameter = IsSet(CommandParameterProperty) ? CommandParameter : e;
         var command = Command;
-        if (command != null && command.CanExecute(parameter))
-            command.Execute(parameter);
+        if (command != null && command.CanExecute(e))
+            command.Execute(e);
     }
 }

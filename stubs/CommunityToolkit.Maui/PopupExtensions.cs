@@ -23,9 +23,6 @@ public static class PopupExtensions
 
     static TaskCompletionSource<object?> Show(Page page, Popup popup)
     {
-        if (popup.Shown != null)
-            throw new InvalidOperationException($"{popup.GetType().Name} is already shown");
-
         var shown = new TaskCompletionSource<object?>(TaskCreationOptions.RunContinuationsAsynchronously);
         popup.Shown = shown;
         popup.Host = page;

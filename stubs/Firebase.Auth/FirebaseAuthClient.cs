@@ -25,15 +25,13 @@ namespace Firebase.Auth
     {
         private readonly FirebaseAuthClient client;
 
-        internal User(FirebaseAuthClient client, string uid, string email)
+        internal User(FirebaseAuthClient client, string uid)
         {
             this.client = client;
             Uid = uid;
-            Email = email;
         }
 
         public string Uid { get; }
-        public string Email { get; }
 
         public Task DeleteAsync()
         {
@@ -49,13 +47,11 @@ namespace Firebase.Auth
 
         public FirebaseAuthClient(FirebaseAuthConfig config)
         {
-            Config = config;
             string folder = Environment.GetEnvironmentVariable("TCG_PHONE_DIR") ?? Path.Combine(Path.GetTempPath(), "tcg-phone");
             Directory.CreateDirectory(folder);
             accounts_file = Path.Combine(folder, "accounts.json");
         }
 
-        public FirebaseAuthConfig Config { get; }
         public User User { get; private set; }
 
         public Task<User> CreateUserWithEmailAndPasswordAsync(string email, string password, string displayName = null)
@@ -78,7 +74,7 @@ namespace Firebase.Auth
                 };
                 accounts.Add(account);
                 Save(accounts);
-                User = new User(this, account.Uid, account.Email);
+                User = new User(this, account.Uid);
                 return Task.FromResult(User);
             }
         }
@@ -91,7 +87,7 @@ namespace Firebase.Auth
             if (account is null || account.PasswordHash != Hash(password, Convert.FromBase64String(account.Salt)))
                 throw new FirebaseAuthException("INVALID_LOGIN_CREDENTIALS: the email or the password is wrong.");
 
-            User = new User(this, account.Uid, account.Email);
+            User = new User(this, account.Uid);
             return Task.FromResult(User);
         }
 

@@ -14,7 +14,7 @@ public interface IValidation
 /// <summary>Passes when the value is non-empty text (not only white space), or a non-null non-text value.</summary>
 public class RequiredValidation : IValidation
 {
-    public string Message { get; set; } = "This field is required.";
+    public string Message { get; } = "This field is required.";
 
     public bool Validate(object value) => value is string text ? !string.IsNullOrWhiteSpace(text) : value != null;
 }

@@ -21,7 +21,6 @@ public static class Device
 
     /// <summary>Folder that holds what the phone keeps between starts (TCG_PHONE_DIR).</summary>
     public static string Folder { get; } = Environment.GetEnvironmentVariable("TCG_PHONE_DIR") ?? Path.Combine(Path.GetTempPath(), "tcg-phone");
-    public static IDispatcher Ui => ui;
     /// <summary>Exceptions that reached the UI thread unhandled (a phone would have crashed).</summary>
     public static ConcurrentQueue<Exception> Crashes { get; } = new();
     public static string ClipboardText { get; internal set; }

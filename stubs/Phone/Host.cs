@@ -19,7 +19,6 @@ public static class Host
     public static ConcurrentQueue<string> Replies { get; } = new();
     /// <summary>Every alert, prompt and action sheet shown, as printed.</summary>
     public static ConcurrentQueue<string> Dialogs { get; } = new();
-    public static Window Window { get; private set; }
     static IMauiContext context;
 
     /// <summary>Builds the app as the phone does and opens its window on the UI thread.</summary>
@@ -34,21 +33,21 @@ public static class Host
             var app_handler = new AppHandler();
             app_handler.SetMauiContext(context);
             ((Application)application).Handler = app_handler;
-            Window = (Window)application.CreateWindow(new ActivationState(context));
+            var window = (Window)application.CreateWindow(new ActivationState(context));
             var handler = new WindowHandler();
             handler.SetMauiContext(context);
-            Window.Handler = handler;
+            window.Handler = handler;
             // Every page gets its handler as it joins the window, pushed pages too.
-            Window.DescendantAdded += (s, e) => { if (e.Element is Page page) Attach(page); };
-            if (Window.Page is Shell shell)
+            window.DescendantAdded += (s, e) => { if (e.Element is Page page) Attach(page); };
+            if (window.Page is Shell shell)
             {
                 shell.Navigated += (s, e) => Show(shell);
                 shell.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Shell.CurrentItem)) Show(shell); };
                 Show(shell);
             }
             else
-                Attach(Window.Page);
-            return Window;
+                Attach(window.Page);
+            return window;
         });
     }
 

@@ -5,8 +5,7 @@ namespace Plugin.InAppBilling
 {
     public enum ItemType
     {
-        InAppPurchase,
-        Subscription
+        InAppPurchase
     }
 
     public class InAppBillingPurchase
@@ -14,10 +13,7 @@ namespace Plugin.InAppBilling
         public string ProductId { get; set; }
     }
 
-    public class InAppBillingPurchaseException : Exception
-    {
-        public InAppBillingPurchaseException(string message) : base(message) { }
-    }
+    public class InAppBillingPurchaseException : Exception { }
 
     public interface IInAppBilling
     {
@@ -38,7 +34,7 @@ namespace Plugin.InAppBilling
         public Task<IEnumerable<InAppBillingPurchase>> GetPurchasesAsync(ItemType itemType)
         {
             lock (purchases)
-                return Task.FromResult<IEnumerable<InAppBillingPurchase>>(itemType == ItemType.InAppPurchase ? purchases.ToList() : new List<InAppBillingPurchase>());
+                return Task.FromResult<IEnumerable<InAppBillingPurchase>>(purchases.ToList());
         }
 
         public Task DisconnectAsync()

@@ -7,7 +7,6 @@ namespace Plugin.LocalNotification
 {
     public enum NotificationCategoryType
     {
-        None,
         Reminder,
         Status
     }
@@ -70,8 +69,7 @@ namespace Plugin.LocalNotification
         public bool Cancel(params int[] notificationIds)
         {
             lock (pending)
-                pending.RemoveAll(n => notificationIds.Contains(n.NotificationId));
-            return true;
+                return pending.RemoveAll(n => notificationIds.Contains(n.NotificationId)) > 0;
         }
 
         public Task<IList<NotificationRequest>> GetPendingNotificationList()

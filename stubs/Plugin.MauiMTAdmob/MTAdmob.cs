@@ -41,7 +41,6 @@ namespace Plugin.MauiMTAdmob.Extra
 {
     public enum BannerSize
     {
-        Banner,
         SmartBanner
     }
 }

@@ -3,15 +3,9 @@ namespace Syncfusion.Licensing;
 
 public static class SyncfusionLicenseProvider
 {
-    static int refusals;
-
-    /// <summary>How many times a licence was offered and refused.</summary>
-    public static int RefusedCount => Volatile.Read(ref refusals);
-
     /// <summary>Checks the key: no key is valid, so the licence is always refused. The app goes on.</summary>
     public static void RegisterLicense(string key)
     {
-        Interlocked.Increment(ref refusals);
         Console.WriteLine("[syncfusion] licence refused: the key is not a valid licence");
     }
 }
