@@ -9,10 +9,15 @@ using Xunit;
 
 namespace TCGPokellection.Tests;
 
-public abstract class AppTest : DbTest
+public abstract class AppTest : DbTest, IDisposable
 {
     static readonly string online_url;
     static readonly HttpListener online = Serve("ok"u8.ToArray(), out online_url);
+
+    protected AppTest() => Device.Crashes.Clear();
+
+    /// <summary>An exception that reached the phone's UI thread (a crash on a phone) fails the test.</summary>
+    public void Dispose() => Assert.Empty(Device.Crashes);
 
     /// <summary>Opens the app anew and waits until the sets page has loaded.</summary>
     protected static async Task<SetsPage> Start(bool online = true)
