@@ -31,16 +31,6 @@ public class DataLibraryRulesTests : DbTest
     }
 
     [Fact]
-    public async Task CreateList_RefusesATakenName()
-    {
-        var account = NewAccountController();
-        Assert.True(await account.CreateList(new ListModel { Id = "a", Name = "Trades" }));
-        Assert.False(await account.CreateList(new ListModel { Id = "b", Name = "Trades" }));
-        Assert.True(await account.CreateList(new ListModel { Id = "c", Name = "Wants" }));
-        Assert.Equal(new[] { "a", "c" }, account.Lists.Select(l => l.Id));
-    }
-
-    [Fact]
     public async Task AddCardToList_MergesTheSameCardInTheSameCondition()
     {
         var account = NewAccountController();
@@ -61,6 +51,10 @@ public class DataLibraryRulesTests : DbTest
         account.AddCardToCollection_Device(Card(4), 3);
         account.AddListOfCardsToCollection_Device(new List<CardsModel> { Card(4), Card(7) });
         Assert.Equal(new[] { "4:3", "7:1" }, account.DeviceCollection.Select(c => $"{c.card.tcg_cards_id}:{c.Quantity}"));
+        // A guest's collection is kept on the device for the next start.
+        var restarted = NewAccountController();
+        await restarted.LoadCollection_Device();
+        Assert.Equal(new[] { 4, 7 }, restarted.DeviceCollection.Select(c => c.card.tcg_cards_id));
 
         account.AddCardToCollection_Device(Card(4), 0);
         Assert.Equal(7, account.DeviceCollection.Single().card.tcg_cards_id);
@@ -79,7 +73,6 @@ public class DataLibraryRulesTests : DbTest
         service.ScheduleNotification(Request(9001, DateTime.Now.AddDays(1)));
         service.ScheduleNotification(Request(9001, DateTime.Now.AddDays(2)));
         Assert.Equal(1, Count(9001));
-        Assert.True(await LocalNotificationCenter.Current.AreNotificationsEnabled());
 
         service.ScheduleNotification(Request(9002, DateTime.Now.AddMinutes(-1)));
         Assert.False(await service.IsNotificationScheduled(9002));

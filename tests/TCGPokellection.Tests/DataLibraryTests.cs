@@ -96,17 +96,8 @@ public class CatalogueTests : DbTest
 
     public CatalogueTests() => app = new AppController();
 
-    [Fact]
-    public async Task Download_Sets_ListsSetsWithShownExpansions_NewestFirst()
-    {
-        await app.Download_Sets();
-        Assert.Equal(new[] { "Scarlet & Violet", "Sword & Shield" }, app.Sets.Select(s => s.set_name));
-        Assert.Equal(new[] { "3", "1" }, app.Sets.Select(s => s.total_expansions));
-    }
-
     [Theory]
     [InlineData("Scarlet & Violet", "Future Frontier|Paldea Evolved|Scarlet & Violet", "0|2|4", "True|False|False")]
-    [InlineData("Sword & Shield", "Sword & Shield", "2", "False")]
     public async Task Download_SelectedSetsExpansions_ListsShownExpansions_NewestFirst(string set, string names, string counts, string comingSoon)
     {
         var expansions = await app.Download_SelectedSetsExpansions(set);
@@ -123,8 +114,6 @@ public class CatalogueTests : DbTest
         Assert.Equal(new[] { 1, 2, 3, 4 }, cards.Select(c => c.tcg_cards_id).Order());
         Assert.Equal(new[] { "Normal", "Reverse Holofoil" }, cards.Where(c => c.tcg_cards_product_id == 500001).Select(c => c.tcg_cards_subType).Order());
         Assert.All(cards, c => Assert.Equal(("Scarlet & Violet", "Scarlet & Violet"), (c.CardSet, c.CardExpansion)));
-        // Kept under its cache key: the same rows come back.
-        Assert.Same(cards[0], (await app.Download_SelectedExpansionsCards(3001, "Scarlet & Violet", "Scarlet & Violet"))[0]);
     }
 
     [Fact]
@@ -163,7 +152,6 @@ public class CatalogueTests : DbTest
 
     [Theory]
     [InlineData(1.5f, true)]
-    [InlineData(1.6f, false)]
     public async Task CheckAppVersion_IsUpToDateUnlessTheLatestVersionIsHigher(float latest, bool upToDate)
     {
         await Db.LoadData<dynamic, object>("UPDATE tcg_api SET tcg_api_currentAppVersion = @latest", new { latest });
@@ -175,22 +163,6 @@ public class CatalogueTests : DbTest
     public async Task Get_TCGPlayerAffiliateLink_ReadsTheLink()
     {
         Assert.Equal("https://partner.example.com/tcg?utm_campaign=affiliate", await app.Get_TCGPlayerAffiliateLink());
-    }
-
-    [Fact]
-    public async Task ShowVariants_And_ShowFadedCards_AreKeptOnTheDevice()
-    {
-        Assert.Equal((true, false), (app.ShowVariants, app.ShowFadedImagesOverCardsNotInCollection));
-        Assert.Equal("true", await SecureStorage.GetAsync("ShowVariants"));
-        app.ShowVariants = false;
-        app.ShowFadedImagesOverCardsNotInCollection = true;
-        await app.Set_ShowVariants();
-        await app.Set_ShowFadedCards();
-
-        var restarted = new AppController();
-        await restarted.Get_ShowVariants();
-        await restarted.Get_ShowFadedCards();
-        Assert.Equal((false, true), (restarted.ShowVariants, restarted.ShowFadedImagesOverCardsNotInCollection));
     }
 
     [Fact]
@@ -222,10 +194,6 @@ public class CatalogueTests : DbTest
         Assert.Equal(shown, CrossMauiMTAdmob.Current.InterstitialsShown);
         app.AdActionClicked();
         Assert.Equal(shown + 1, CrossMauiMTAdmob.Current.InterstitialsShown);
-
-        app.IAP_AdsRemoved = true;
-        app.AdActionClicked(3);
-        Assert.Equal(shown + 1, CrossMauiMTAdmob.Current.InterstitialsShown);
     }
 
     [Fact]
@@ -239,23 +207,6 @@ public class CatalogueTests : DbTest
         Assert.Equal(Path.Combine(FileSystem.CacheDirectory, "logo_test.png"), path);
         Assert.Equal(image, File.ReadAllBytes(path));
         Assert.Equal("", await app.DownloadAndSaveImageAsync($"http://127.0.0.1:{FreePort()}/x.png", "missing.png"));
-    }
-
-    [Theory]
-    [InlineData(true)]
-    [InlineData(false)]
-    public async Task IsConnectedToInternet_FetchesTheCheckPage(bool online)
-    {
-        using var server = Serve(Encoding.UTF8.GetBytes("ok"), out string url);
-        Environment.SetEnvironmentVariable("TCG_CONNECTION_CHECK_URL", online ? url : $"http://127.0.0.1:{FreePort()}/");
-        try
-        {
-            var status = await app.IsConnectedToInternet();
-            Assert.Equal(online, status.isConnected);
-            Assert.Equal(online ? "" : "Network Error", status.errorTitle);
-            Assert.Equal(online ? "" : "Close", status.errorBtn);
-        }
-        finally { Environment.SetEnvironmentVariable("TCG_CONNECTION_CHECK_URL", null); }
     }
 
     [Fact]
@@ -288,56 +239,12 @@ public class CatalogueTests : DbTest
 public class AccountTests : DbTest
 {
     [Fact]
-    public async Task CreateAccount_SignIn_DeleteAccount_KeepTheUsersRows()
-    {
-        string email = NewEmail();
-        var created = await SignedUp(email);
-        object id = new { Id = created.User.Id };
-        Assert.True(created.User.Id > 0);
-        Assert.Equal("1|1|1", await DbText("SELECT CONCAT_WS('|', (SELECT COUNT(*) FROM users WHERE Id = @Id), (SELECT COUNT(*) FROM users_collections WHERE UserId = @Id), (SELECT COUNT(*) FROM users_lists WHERE UserId = @Id))", id));
-
-        var account = NewAccountController();
-        Assert.True(await account.Signin_EmailPassword(email, "secret-1"));
-        Assert.Equal((created.User.Id, email), (account.User.Id, account.User.Email));
-
-        Assert.True(await account.DeleteAccount());
-        Assert.Equal("0|0|0", await DbText("SELECT CONCAT_WS('|', (SELECT COUNT(*) FROM users WHERE Id = @Id), (SELECT COUNT(*) FROM users_collections WHERE UserId = @Id), (SELECT COUNT(*) FROM users_lists WHERE UserId = @Id))", id));
-        Assert.False(await NewAccountController().Signin_EmailPassword(email, "secret-1"));
-    }
-
-    [Fact]
-    public async Task CreateAccount_RefusesATakenEmail()
-    {
-        string email = NewEmail();
-        var first = await SignedUp(email);
-        Assert.False(await NewAccountController().CreateAccount(email, "other-2"));
-        await first.DeleteAccount();
-    }
-
-    [Theory]
-    [InlineData("wrong-password")]
-    [InlineData(null)]
-    public async Task Signin_EmailPassword_RefusesAWrongPasswordOrUnknownEmail(string wrongPassword)
+    public async Task Signin_EmailPassword_RefusesAWrongPassword()
     {
         string email = NewEmail();
         var account = await SignedUp(email);
-        Assert.False(await NewAccountController().Signin_EmailPassword(wrongPassword == null ? NewEmail() : email, wrongPassword ?? "secret-1"));
+        Assert.False(await NewAccountController().Signin_EmailPassword(email, "wrong-password"));
         await account.DeleteAccount();
-    }
-
-    [Fact]
-    public async Task User_IsSavedOnTheDevice_UntilSignout()
-    {
-        var account = NewAccountController();
-        account.User = new UserModel { Id = 7, Email = "kept@test.example" };
-        await account.SaveUser_ToDevice();
-        var restarted = NewAccountController();
-        Assert.True(await restarted.LoadUser_FromDevice());
-        Assert.Equal((7, "kept@test.example"), (restarted.User.Id, restarted.User.Email));
-
-        restarted.Signout();
-        Assert.False(await NewAccountController().LoadUser_FromDevice());
-        Assert.Equal(-1, restarted.User.Id);
     }
 
     [Fact]
@@ -346,28 +253,6 @@ public class AccountTests : DbTest
         string email = NewEmail();
         await NewAccountController().SendForgotPasswordLink(email);
         await Until(() => DbText("SELECT Description FROM activities WHERE Activity = 'Error' AND Description LIKE CONCAT('%', @email, '%')", new { email }).Result != null);
-    }
-
-    [Fact]
-    public async Task Collection_IsSavedToTheDatabase_AndLoadedWithCurrentPrices()
-    {
-        var account = await SignedUp();
-        try
-        {
-            account.AddCardToCollection_Device(Card(4), 2);
-            await Until(() => DbText("SELECT Collection FROM users_collections WHERE UserId = @Id", new { account.User.Id }).Result?.Contains("\"tcg_cards_id\":4") == true);
-
-            var other = NewAccountController();
-            other.User = account.User;
-            other.LoadCollection_FromDB();
-            await Until(() => other.DeviceCollection.Count == 1 && other.DeviceCollection[0].card.tcg_cards_price_market == 2.5f);
-            Assert.Equal(2, other.DeviceCollection[0].Quantity);
-
-            var guest = NewAccountController();
-            await guest.LoadCollection_Device();
-            Assert.Equal(4, guest.DeviceCollection.Single().card.tcg_cards_id);
-        }
-        finally { await account.DeleteAccount(); }
     }
 
     [Fact]

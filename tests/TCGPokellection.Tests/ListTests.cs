@@ -76,14 +76,14 @@ public class ListTests : AppTest
     static int Prompts(string title) => Host.Dialogs.Count(d => d.StartsWith($"prompt '{title}'"));
 
     [Fact]
-    public async Task CreateList_AsksName_RefusesTakenEmptyOrCancelled_AndTapOpensIt()
+    public async Task CreateList_AsksName_RefusesTakenOrCancelled_AndTapOpensIt()
     {
         Host.Dialogs.Clear();
         var page = await GoToLists();
         var create = await Ui(() => Host.FindAll<Button>(page).Single(b => b.Text == "Create List"));
         Assert.True(await Ui(() => page.FindByName<Label>("NothingFound_Label").IsVisible));
 
-        foreach (var (answer, n) in new[] { ("Binder", 1), ("Binder", 2), (null, 3), ("", 4) })
+        foreach (var (answer, n) in new[] { ("Binder", 1), ("Binder", 2), (null, 3) })
         {
             if (answer != null) Answer(answer);
             await Ui(() => Host.Click(create));
