@@ -6,6 +6,7 @@ using System.Collections.Concurrent;
 using System.Reflection;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui;
+using Microsoft.Maui.Animations;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Internals;
 using Microsoft.Maui.Handlers;
@@ -132,10 +133,19 @@ public static class Host
         protected override object CreatePlatformView() => new();
     }
 
-    /// <summary>The app's services, plus the platform's answers to alerts, prompts and action sheets.</summary>
+    /// <summary>The phone's animations are switched off (its "remove animations" setting): each one
+    /// jumps to its end on the UI thread. MAUI's own ticker here would run them on timer threads.</summary>
+    class StillTicker : Ticker
+    {
+        public StillTicker() => SystemEnabled = false;
+    }
+
+    /// <summary>The app's services, plus the platform's animations and its answers to alerts, prompts
+    /// and action sheets.</summary>
     class Services(IServiceProvider inner) : IServiceProvider, IKeyedServiceProvider
     {
-        public object GetService(Type serviceType) => inner.GetService(serviceType);
+        readonly IAnimationManager animations = new AnimationManager(new StillTicker());
+        public object GetService(Type serviceType) => serviceType == typeof(IAnimationManager) ? animations : inner.GetService(serviceType);
         public object GetRequiredKeyedService(Type serviceType, object serviceKey) => GetKeyedService(serviceType, serviceKey)
             ?? throw new InvalidOperationException($"No service {serviceType} for {serviceKey}.");
         public object GetKeyedService(Type serviceType, object serviceKey) => serviceKey switch
