@@ -24,6 +24,16 @@ public class AccountPageTests : UserTest
         return await Page<AccountPage>();
     }
 
+    /// <summary>Taps the settings page's sign-in button; the sign-in popup it opens (the sets page
+    /// may have one open already).</summary>
+    static async Task<Popup_Signin_Page> SignInPopup(ManageAccountPage page)
+    {
+        int shown = PopupExtensions.OpenPopups.OfType<Popup_Signin_Page>().Count();
+        await Ui(() => Click(page, "Sign-in/Create Account"));
+        await Until(() => PopupExtensions.OpenPopups.OfType<Popup_Signin_Page>().Count() == shown + 1);
+        return PopupExtensions.OpenPopups.OfType<Popup_Signin_Page>().Last();
+    }
+
     [Fact]
     public async Task Settings_SignedOut_ButtonSignsIn_ThenShowsEmailAndMemberSince_AndEditOpensTheAccountPage()
     {
@@ -32,10 +42,7 @@ public class AccountPageTests : UserTest
         {
             await Start();
             var page = await Settings();
-            int shown = PopupExtensions.OpenPopups.OfType<Popup_Signin_Page>().Count();
-            await Ui(() => Click(page, "Sign-in/Create Account"));
-            await Until(() => PopupExtensions.OpenPopups.OfType<Popup_Signin_Page>().Count() == shown + 1);
-            var popup = PopupExtensions.OpenPopups.OfType<Popup_Signin_Page>().Last();
+            var popup = await SignInPopup(page);
 
             await Ui(() => { Field(popup, "Email_Entry").Text = account.User.Email; Field(popup, "Password_Entry").Text = Password; Click(popup, "Sign In"); });
             await Until(() => !Open(popup) && page.UserLoggedIn);
@@ -65,10 +72,8 @@ public class AccountPageTests : UserTest
         {
             await Start();
             var page = await Settings();
-            int shown = PopupExtensions.OpenPopups.OfType<Popup_Signin_Page>().Count();
-            await Ui(() => Click(page, "Sign-in/Create Account"));
-            await Until(() => PopupExtensions.OpenPopups.OfType<Popup_Signin_Page>().Count() == shown + 1);
-            await Ui(() => TapText(PopupExtensions.OpenPopups.OfType<Popup_Signin_Page>().Last(), "No account yet? Create one"));
+            var signin = await SignInPopup(page);
+            await Ui(() => TapText(signin, "No account yet? Create one"));
             var popup = await Shown<Popup_CreateAccount_Page>();
 
             await Ui(() => { Field(popup, "Email_Entry").Text = email; Field(popup, "Password_Entry").Text = Password; Field(popup, "ConfirmPassword_Entry").Text = Password; Click(popup, "Create Account"); });
