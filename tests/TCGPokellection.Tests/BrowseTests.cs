@@ -115,9 +115,10 @@ public class BrowseTests : AppTest
     }
 
     [Fact]
-    public async Task ExpansionsPage_Offline_ShowsRetryAndAlert_RetryOnlineLoadsExpansions()
+    public async Task ExpansionsPage_Offline_ShowsRetryAndAlert_RetryOnlineLoadsExpansions_WithTheirValues()
     {
         var sets = await Start();
+        await Collect();
         Host.Dialogs.Clear();
         try
         {
@@ -130,9 +131,10 @@ public class BrowseTests : AppTest
             Connection(up: true);
             await Ui(() => Host.Click(Host.FindAll<Button>(retry).Single()));
 
-            await Until(() => page.Expansions.Count == 1 && !page.FindByName<View>("LoadingIndicator").IsVisible);
+            await Until(() => page.Expansions.Count == 1 && !page.FindByName<View>("LoadingIndicator").IsVisible && page.TotalCollectionValue == "$1.20");
             Assert.False(await Ui(() => retry.IsVisible));
-            Assert.StartsWith("2 cards | ", await Ui(() => Screen.Text(Screen.Rows<ExpansionsModel>(List(page)).Single())));
+            Assert.StartsWith("2 cards | $1.20", await Ui(() => Screen.Text(Screen.Rows<ExpansionsModel>(List(page)).Single())));
+            Assert.Equal("$1.20", await Ui(() => TitleValue(page)));
         }
         finally { Connection(up: true); }
     }

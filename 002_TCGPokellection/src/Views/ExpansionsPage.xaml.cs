@@ -200,6 +200,7 @@ public partial class ExpansionsPage : ContentPage, IQueryAttributable
         // checked again.
         await Task.Delay(1000);
         await LoadData();
+        UpdateCollectionValue();
     }
 
 
