@@ -10,6 +10,9 @@ namespace TCGPokellection.Tests;
 /// <summary>Reads what a list view and its rows show.</summary>
 static class Screen
 {
+    /// <summary>The page's first list view.</summary>
+    public static SfListView List(Page page) => Host.FindAll<SfListView>(page)[0];
+
     /// <summary>The list view's item views whose item is a T, in order.</summary>
     public static List<View> Rows<T>(SfListView list) =>
         ((Grid)((ScrollView)list.Content).Content).Children.OfType<View>().Where(v => v.BindingContext is T).ToList();
@@ -41,14 +44,12 @@ public class BrowseTests : AppTest
         account.AddCardToCollection_Device(new CardsModel { tcg_cards_id = 11, CardSet = SWSH, CardExpansion = SWSH, tcg_cards_price_market = 1.20f });
     });
 
-    static SfListView List(Page page) => Host.FindAll<SfListView>(page)[0];
-
     /// <summary>The value shown at the right of the page's title bar.</summary>
     static string TitleValue(Page page) => Host.FindAll<Label>((View)Shell.GetTitleView(page)).Last().Text;
 
     static async Task<ExpansionsPage> TapSet(SetsPage page, string name)
     {
-        await Ui(() => Host.Tap(Screen.Rows<SetsModel>(List(page)).Single(r => ((SetsModel)r.BindingContext).set_name == name)));
+        await Ui(() => Host.Tap(Screen.Rows<SetsModel>(Screen.List(page)).Single(r => ((SetsModel)r.BindingContext).set_name == name)));
         return await Page<ExpansionsPage>();
     }
 
@@ -64,7 +65,7 @@ public class BrowseTests : AppTest
         await Until(() => Shell.Current.CurrentPage == page && page.TotalCollectionValue == "$9.20");
 
         Assert.Equal(new[] { "Released on March 31, 2023. | 3 expansions | $8.00", "Released on February 07, 2020. | 1 expansions | $1.20" },
-            await Ui(() => Screen.Rows<SetsModel>(List(page)).Select(Screen.Text).ToList()));
+            await Ui(() => Screen.Rows<SetsModel>(Screen.List(page)).Select(Screen.Text).ToList()));
         Assert.Equal("$9.20", await Ui(() => TitleValue(page)));
     }
 
@@ -78,13 +79,13 @@ public class BrowseTests : AppTest
             var retry = await Ui(() => page.FindByName<VerticalStackLayout>("RetrySection"));
             Assert.True(await Ui(() => retry.IsVisible));
             await Until(() => Host.Dialogs.Any(d => d.StartsWith("alert 'Network Error'")));
-            Assert.Empty(await Ui(() => Screen.Rows<SetsModel>(List(page))));
+            Assert.Empty(await Ui(() => Screen.Rows<SetsModel>(Screen.List(page))));
 
             Connection(up: true);
             await Ui(() => Host.Click(Host.FindAll<Button>(retry).Single()));
 
             await Until(() => !page.FindByName<View>("LoadingIndicator").IsVisible && !retry.IsVisible && page.Sets.Count == 2);
-            Assert.Equal(new[] { SV, SWSH }, await Ui(() => Screen.Rows<SetsModel>(List(page)).Select(r => ((SetsModel)r.BindingContext).set_name).ToList()));
+            Assert.Equal(new[] { SV, SWSH }, await Ui(() => Screen.Rows<SetsModel>(Screen.List(page)).Select(r => ((SetsModel)r.BindingContext).set_name).ToList()));
         }
         finally { Connection(up: true); }
     }
@@ -99,7 +100,7 @@ public class BrowseTests : AppTest
         await Until(() => page.Expansions.Count == 3 && !page.PageBusy && page.TotalCollectionValue == "$8.00");
 
         Assert.Equal(SV, await Ui(() => page.CurrentSet.set_name));
-        var rows = await Ui(() => Screen.Rows<ExpansionsModel>(List(page)));
+        var rows = await Ui(() => Screen.Rows<ExpansionsModel>(Screen.List(page)));
         Assert.Equal(new[] { "Future Frontier", "Paldea Evolved", SV }, rows.Select(r => ((ExpansionsModel)r.BindingContext).tcg_sets_name_display));
         var texts = await Ui(() => rows.Select(Screen.Text).ToList());
         Assert.StartsWith("COMING SOON | 0 cards | $0.00 | ", texts[0]);
@@ -133,7 +134,7 @@ public class BrowseTests : AppTest
 
             await Until(() => page.Expansions.Count == 1 && !page.FindByName<View>("LoadingIndicator").IsVisible && page.TotalCollectionValue == "$1.20");
             Assert.False(await Ui(() => retry.IsVisible));
-            Assert.StartsWith("2 cards | $1.20", await Ui(() => Screen.Text(Screen.Rows<ExpansionsModel>(List(page)).Single())));
+            Assert.StartsWith("2 cards | $1.20", await Ui(() => Screen.Text(Screen.Rows<ExpansionsModel>(Screen.List(page)).Single())));
             Assert.Equal("$1.20", await Ui(() => TitleValue(page)));
         }
         finally { Connection(up: true); }

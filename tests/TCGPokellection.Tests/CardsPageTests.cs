@@ -1,7 +1,6 @@
 using CommunityToolkit.Maui.Views;
 using DataLibrary.Models;
 using Phone;
-using Syncfusion.Maui.ListView;
 using TCGPokellection.Controls;
 using TCGPokellection.Views;
 using Xunit;
@@ -13,7 +12,7 @@ public class CardsPageTests : AppTest
 {
     /// <summary>A row of the page's list, found by its item.</summary>
     static View Row<T>(Page page, Func<T, bool> match) =>
-        Screen.Rows<T>(Host.FindAll<SfListView>(page)[0]).First(v => match((T)v.BindingContext));
+        Screen.Rows<T>(Screen.List(page)).First(v => match((T)v.BindingContext));
 
     /// <summary>Taps the set, then the expansion, as a person would from the sets page.</summary>
     static async Task<CardsPage> OpenCards(string set, string expansion)

@@ -5,7 +5,6 @@ using DataLibrary.Models;
 using Microsoft.Maui.Storage;
 using Phone;
 using Device = Phone.Device;
-using Syncfusion.Maui.ListView;
 using TCGPokellection.Controls;
 using TCGPokellection.Views;
 using Xunit;
@@ -48,12 +47,10 @@ public class ListTests : AppTest
         return await Page<ListsPage>();
     }
 
-    static SfListView ListView(Page page) => Host.FindAll<SfListView>(page)[0];
-
     static async Task<ViewListPage> Open(ListsPage lists, string name)
     {
-        await Until(() => !lists.PageBusy && Screen.Rows<ListModel>(ListView(lists)).Any(r => ((ListModel)r.BindingContext).Name == name));
-        await Ui(() => Host.Tap(Screen.Rows<ListModel>(ListView(lists)).First(r => ((ListModel)r.BindingContext).Name == name)));
+        await Until(() => !lists.PageBusy && Screen.Rows<ListModel>(Screen.List(lists)).Any(r => ((ListModel)r.BindingContext).Name == name));
+        await Ui(() => Host.Tap(Screen.Rows<ListModel>(Screen.List(lists)).First(r => ((ListModel)r.BindingContext).Name == name)));
         var page = await Page<ViewListPage>();
         await Until(() => page.Title == name && !page.FindByName<View>("LoadingIndicator").IsVisible && !page.PageBusy);
         return page;
@@ -62,7 +59,7 @@ public class ListTests : AppTest
     static async Task<ViewListPage> OpenList(params ListModel[] lists) => await Open(await GoToLists(lists), lists[0].Name);
 
     /// <summary>Each shown card row as "quantity name".</summary>
-    static Task<List<string>> CardRows(ViewListPage page) => Ui(() => Screen.Rows<ListCardsModel>(ListView(page))
+    static Task<List<string>> CardRows(ViewListPage page) => Ui(() => Screen.Rows<ListCardsModel>(Screen.List(page))
         .Select(r => string.Join(" ", Host.FindAll<Label>(r).Take(2).Select(l => l.Text))).ToList());
 
     /// <summary>The total value and card count shown at the top right.</summary>
@@ -92,7 +89,7 @@ public class ListTests : AppTest
 
         Assert.Equal("Binder", Assert.Single(App.account_controller.Lists).Name);
         Assert.Equal("Binder", Assert.Single(await DeviceLists()).Name);
-        Assert.Equal(new[] { "Binder" }, await Ui(() => Screen.Rows<ListModel>(ListView(page)).Select(Screen.Text).ToList()));
+        Assert.Equal(new[] { "Binder" }, await Ui(() => Screen.Rows<ListModel>(Screen.List(page)).Select(Screen.Text).ToList()));
         Assert.False(await Ui(() => page.FindByName<Label>("NothingFound_Label").IsVisible));
 
         var view = await Open(page, "Binder");
@@ -103,7 +100,7 @@ public class ListTests : AppTest
     public async Task ViewList_Shows25Cards_LoadMoreShowsRest_AndEndOfResults()
     {
         var page = await OpenList(NewList("Binder", Enumerable.Range(1001, 30).Select(id => Entry(id)).ToArray()));
-        var list = await Ui(() => ListView(page));
+        var list = await Ui(() => Screen.List(page));
         var end = await Ui(() => Host.FindAll<Label>(list).Single(l => l.Text == "End of Results"));
 
         Assert.Equal(25, (await CardRows(page)).Count);
@@ -128,7 +125,7 @@ public class ListTests : AppTest
         Answer("Price: High to Low");
         await Ui(() => Host.Tap((View)page.FindByName<Label>("SortOptionSelected_Label").Parent.Parent));
 
-        await Until(() => page.FindByName<Label>("SortOptionSelected_Label").Text == "Price: High to Low" && Screen.Rows<ListCardsModel>(ListView(page)).Count == 4
+        await Until(() => page.FindByName<Label>("SortOptionSelected_Label").Text == "Price: High to Low" && Screen.Rows<ListCardsModel>(Screen.List(page)).Count == 4
             && !CommunityToolkit.Maui.Views.PopupExtensions.OpenPopups.OfType<Popup_LoadingPage>().Any());
         Assert.Equal(new[] { "2x Meowscarada ex 015/193", "1x Koraidon ex 125/198", "1x Sprigatito 001/198", "1x Miraidon ex 081/198" }, await CardRows(page));
     }
@@ -204,7 +201,7 @@ public class ListTests : AppTest
 
     static async Task<Popup_AddCardToListPage> TapCard(ViewListPage page, int index)
     {
-        await Ui(() => Host.Tap(Screen.Rows<ListCardsModel>(ListView(page))[index]));
+        await Ui(() => Host.Tap(Screen.Rows<ListCardsModel>(Screen.List(page))[index]));
         var popup = await Shown<Popup_AddCardToListPage>();
         await Until(() => !popup.PageBusy);
         return popup;
@@ -269,7 +266,7 @@ public class ListTests : AppTest
         await Press(popup, "Remove");
         await Closed(page, popup);
 
-        await Until(() => Screen.Rows<ListCardsModel>(ListView(page)).Count == 1 && page.TotalListCount == 1);
+        await Until(() => Screen.Rows<ListCardsModel>(Screen.List(page)).Count == 1 && page.TotalListCount == 1);
         Assert.Equal(new[] { "1x Koraidon ex 125/198" }, await CardRows(page));
         Assert.Equal("1 4 Near_Mint", Stored((await DeviceLists())[0]));
     }

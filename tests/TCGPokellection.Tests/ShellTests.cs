@@ -4,7 +4,6 @@ using Phone;
 using Plugin.InAppBilling;
 using Plugin.MauiMTAdmob;
 using Plugin.MauiMTAdmob.Controls;
-using Syncfusion.Maui.ListView;
 using TCGPokellection.Controls;
 using TCGPokellection.Views;
 using Xunit;
@@ -21,7 +20,7 @@ public class ShellTests : UserTest
     static async Task<ExpansionsPage> IntoExpansionsAndBack(SetsPage sets)
     {
         await Until(() => !sets.PageBusy);
-        await Ui(() => Host.Tap(Host.FindAll<Grid>(Host.FindAll<SfListView>(sets)[0]).First(g => g.GestureRecognizers.Count > 0)));
+        await Ui(() => Host.Tap(Host.FindAll<Grid>(Screen.List(sets)).First(g => g.GestureRecognizers.Count > 0)));
         var expansions = await Page<ExpansionsPage>();
         await Ui(() => Shell.Current.GoToAsync(".."));
         await Page<SetsPage>();

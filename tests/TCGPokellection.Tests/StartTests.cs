@@ -1,7 +1,6 @@
 using DataLibrary.Models;
 using Phone;
 using Device = Phone.Device;
-using Syncfusion.Maui.ListView;
 using TCGPokellection.Controls;
 using Xunit;
 
@@ -15,7 +14,7 @@ public class StartTests : AppTest
     {
         var page = await Start();
 
-        var rows = await Ui(() => Host.FindAll<VerticalStackLayout>(Host.FindAll<SfListView>(page)[0])
+        var rows = await Ui(() => Host.FindAll<VerticalStackLayout>(Screen.List(page))
             .Select(row => string.Join(" | ", Host.FindAll<Label>(row).Select(x => x.Text))).ToList());
         Assert.Equal(new[] { "Released on March 31, 2023. | 3 expansions | $0.00", "Released on February 07, 2020. | 1 expansions | $0.00" }, rows);
         Assert.Equal("$0.00", page.TotalCollectionValue);
