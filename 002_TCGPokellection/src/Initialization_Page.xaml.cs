@@ -56,7 +56,7 @@ public partial class InitializationPage : ContentPage
 			await App.account_controller.Signin_EmailPassword(App.account_controller.User.Email, App.account_controller.User.Password);
 
             // Load collection
-            App.account_controller.LoadCollection_FromDB();
+            await App.account_controller.LoadCollection_FromDB();
 
             // Download lists
             await App.account_controller.LoadLists_FromDB();

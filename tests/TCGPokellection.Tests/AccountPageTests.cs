@@ -159,10 +159,11 @@ public class AccountPageTests : UserTest
             var page = await Account();
             Db.SaveData_ReturnId("UPDATE users_collections c JOIN users_lists l USING (UserId) SET c.Collection = REPLACE(c.Collection, '\"Quantity\":2', '\"Quantity\":3'), l.Lists = REPLACE(l.Lists, 'Binder', 'Folder') WHERE UserId = @Id", id);
             await Ui(() => Click(page, "Download My Data"));
-            await Until(() => App.account_controller.DeviceCollection.SingleOrDefault()?.Quantity == 3 && App.account_controller.Lists.Single().Name == "Folder");
-            Assert.Contains("Folder", await Stored("my_lists"));
-
             await Until(() => !PopupExtensions.OpenPopups.OfType<Popup_LoadingPage>().Any());
+            Assert.Contains("\"Quantity\":3", await Stored("DeviceCollection"));
+            Assert.Contains("Folder", await Stored("my_lists"));
+            await Until(() => page.CollectionTotalCount == "3" && App.account_controller.Lists.Single().Name == "Folder");
+
             Db.SaveData_ReturnId("UPDATE users_collections c JOIN users_lists l USING (UserId) SET c.Collection = '[]', l.Lists = '[]' WHERE UserId = @Id", id);
             await Ui(() => Click(page, "Upload My Data"));
             await DbHas("SELECT CONCAT(Collection, Lists) FROM users_collections c JOIN users_lists l USING (UserId) WHERE UserId = @Id", id, "\"Quantity\":3", "Folder");

@@ -225,9 +225,9 @@ namespace DataLibrary.Controllers
 
 
         /// <summary>
-        /// This is async void, so callers cannot await it. Every exception has to be caught here.
+        /// Every exception is caught here.
         /// </summary>
-        public async void LoadCollection_FromDB()
+        public async Task LoadCollection_FromDB()
         {
             try
             {

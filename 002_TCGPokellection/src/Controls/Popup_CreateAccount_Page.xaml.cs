@@ -98,7 +98,7 @@ public partial class Popup_CreateAccount_Page : Popup
         {
             // The user is stored on the device before the collection and lists are loaded.
             await App.account_controller.SaveUser_ToDevice();
-            App.account_controller.LoadCollection_FromDB();
+            await App.account_controller.LoadCollection_FromDB();
             await App.account_controller.LoadLists_FromDB();
             await Toast.Make("Account successfully created!", textSize: 14).Show();
             var result = new PopupResult<string>("success");

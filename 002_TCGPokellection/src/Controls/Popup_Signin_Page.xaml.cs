@@ -90,7 +90,7 @@ public partial class Popup_Signin_Page : Popup
             // The user is saved to the device before the collection and lists are loaded from the
             // database.
             await App.account_controller.SaveUser_ToDevice();
-            App.account_controller.LoadCollection_FromDB();
+            await App.account_controller.LoadCollection_FromDB();
             await App.account_controller.LoadLists_FromDB();
             PopupResult<string> result = new PopupResult<string>("success");
             App.app_controller.SaveActivity(DataLibrary.ACTIVITIES.Login, (App.account_controller.User.Email ?? ""));

@@ -142,7 +142,7 @@ public partial class AccountPage : ContentPage
         await Task.Delay(1000);
 
         //Reload lists/collection from server
-        App.account_controller.LoadCollection_FromDB();
+        await App.account_controller.LoadCollection_FromDB();
         await App.account_controller.LoadLists_FromDB();
 
         //Save to device
