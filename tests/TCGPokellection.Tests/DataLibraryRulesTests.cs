@@ -77,7 +77,7 @@ public class DataLibraryRulesTests : DbTest
         service.ScheduleNotification(Request(9002, DateTime.Now.AddMinutes(-1)));
         Assert.False(await service.IsNotificationScheduled(9002));
 
-        service.CancelNotification(9001);
+        await service.CancelNotification(9001);
         Assert.Equal(0, Count(9001));
     }
 }

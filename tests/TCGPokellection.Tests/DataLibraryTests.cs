@@ -227,11 +227,11 @@ public class CatalogueTests : DbTest
     {
         _ = new NotificationService(app);
         IList<NotificationRequest> pending = null;
-        // Future Frontier (tcg_sets_id 105): a week before (id 98), a day before (id 104); the inactive reminder (id 3).
-        await Until(() => new[] { 98, 104, 3 }.All(id => (pending = LocalNotificationCenter.Current.GetPendingNotificationList().Result).Any(n => n.NotificationId == id)));
-        Assert.Equal(new DateTime(2099, 5, 25), pending.Single(n => n.NotificationId == 98).Schedule.NotifyTime);
-        Assert.Equal(new DateTime(2099, 5, 31), pending.Single(n => n.NotificationId == 104).Schedule.NotifyTime);
-        Assert.Equal("Future Frontier", pending.Single(n => n.NotificationId == 104).Title);
+        // Future Frontier (tcg_sets_id 105): a week before (id 1057), a day before (id 1051); the inactive reminder (id 3).
+        await Until(() => new[] { 1057, 1051, 3 }.All(id => (pending = LocalNotificationCenter.Current.GetPendingNotificationList().Result).Any(n => n.NotificationId == id)));
+        Assert.Equal(new DateTime(2099, 5, 25), pending.Single(n => n.NotificationId == 1057).Schedule.NotifyTime);
+        Assert.Equal(new DateTime(2099, 5, 31), pending.Single(n => n.NotificationId == 1051).Schedule.NotifyTime);
+        Assert.Equal("Future Frontier", pending.Single(n => n.NotificationId == 1051).Title);
     }
 }
 
@@ -301,8 +301,26 @@ public class AccountTests : DbTest
         var normal = new ListCardsModel { Card = Card(1, "Normal", 500001), Quantity = 1 };
         var reverse = new ListCardsModel { Card = Card(2, "Reverse Holofoil", 500001), Quantity = 1, Condition = CardCondition.Lightly_Played };
         account.Lists.Add(new ListModel { Name = "Variants", Cards = { normal, reverse } });
-        account.UpdateAllListData();
-        await Until(() => normal.Card.tcg_cards_price_market == 0.25f && reverse.Card.tcg_cards_price_market == 0.75f);
+        await account.UpdateAllListData();
+        Assert.Equal((0.25f, 0.75f), (normal.Card.tcg_cards_price_market, reverse.Card.tcg_cards_price_market));
         Assert.Equal((0.5f, 1f), (reverse.Card.tcg_cards_price_low, normal.Card.tcg_cards_price_high));
+    }
+
+    [Fact]
+    public async Task UpdateAllListData_LogsADatabaseError_InsteadOfThrowing()
+    {
+        var app = new AppController();
+        string setting = Environment.GetEnvironmentVariable("TCG_DB_CONNECTION");
+        Environment.SetEnvironmentVariable("TCG_DB_CONNECTION", $"Server=127.0.0.1;Port={FreePort()};Database=tcg_pokellection;User ID=tcg;Password=tcg;");
+        AccountController account;
+        try { account = NewAccountController(app); }
+        finally { Environment.SetEnvironmentVariable("TCG_DB_CONNECTION", setting); }
+        const string errors = "SELECT COUNT(*) FROM activities WHERE Activity = 'Error' AND Description LIKE 'Unable to connect%'";
+        int before = int.Parse(await DbText(errors, new { }));
+        account.Lists.Add(new ListModel { Name = "Variants", Cards = { new ListCardsModel { Card = Card(1, "Normal", 500001), Quantity = 1 } } });
+
+        await account.UpdateAllListData();
+        await Until(() => int.Parse(DbText(errors, new { }).Result) > before);
+        Assert.Equal(0f, account.Lists[0].Cards[0].Card.tcg_cards_price_market);
     }
 }

@@ -306,16 +306,15 @@ namespace DataLibrary.Controllers
         }
 
 
-        public void SaveCollection_ToDB()
+        public async Task SaveCollection_ToDB()
         {
             try
             {
                 var collectionJson = JsonSerializer.Serialize(DeviceCollection);
                 var sql_update_collection = "UPDATE users_collections SET Collection = @CollectionString WHERE UserId = @Uid";
                 var paras_update_collection = new { CollectionString = collectionJson, Uid = User.Id };
-                // The task is not awaited, so this catch only sees errors thrown before the task
-                // starts.
-                Task.Run(() => data_access.SaveData_ReturnId<dynamic>(sql_update_collection, paras_update_collection));
+                // The task is awaited, so this catch also sees the update's errors.
+                await Task.Run(() => data_access.SaveData_ReturnId<dynamic>(sql_update_collection, paras_update_collection));
             }
             catch (Exception ex)
             {
@@ -358,7 +357,7 @@ namespace DataLibrary.Controllers
 
             // Also save to DB
             if (User.Id > 0)
-                SaveCollection_ToDB();
+                await SaveCollection_ToDB();
         }
 
 
@@ -460,14 +459,14 @@ namespace DataLibrary.Controllers
         #region Saving And Loading Users Lists To And From DB
 
 
-        public void SaveLists_ToDB()
+        public async Task SaveLists_ToDB()
         {
             try
             {
                 var listsJson = JsonSerializer.Serialize(Lists);
                 var sql_update_lists = "UPDATE users_lists SET Lists = @ListString WHERE UserId = @Uid";
                 var paras_update_lists = new { ListString = listsJson, Uid = User.Id };
-                Task.Run(() => data_access.SaveData_ReturnId<dynamic>(sql_update_lists, paras_update_lists));
+                await Task.Run(() => data_access.SaveData_ReturnId<dynamic>(sql_update_lists, paras_update_lists));
             }
             catch (Exception ex)
             {
@@ -534,7 +533,7 @@ namespace DataLibrary.Controllers
 
             // Also save to DB
             if (User.Id > 0)
-                SaveLists_ToDB();
+                await SaveLists_ToDB();
         }
 
 
@@ -603,7 +602,8 @@ namespace DataLibrary.Controllers
                     }
                     count++;
                 }
-                var cards = await Task.Run(() => data_access.LoadData<CardsModel, dynamic>(sql_card_ids, new { }));
+                // A list with no cards has no ids to ask for, so no query is run.
+                var cards = list.Cards.Count == 0 ? new List<CardsModel>() : await Task.Run(() => data_access.LoadData<CardsModel, dynamic>(sql_card_ids, new { }));
 
                 // Load the cards and update the values on the Users list
                 foreach (var updated_price in cards)
@@ -634,49 +634,56 @@ namespace DataLibrary.Controllers
 
 
         /// <summary>
-        /// This is async void, so callers cannot await it or observe its exceptions.
+        /// A failure is logged as an error; callers may await it.
         /// </summary>
-        public async void UpdateAllListData()
+        public async Task UpdateAllListData()
         {
-            foreach (var list in Lists)
+            try
             {
-                // Lists with no cards are skipped, so the WHERE clause is never left empty.
-                if (list.Cards.Count == 0) continue;
-                
-                // Build the SQL query
-                string sql_card_ids = string.Empty;
-                var sql_params = new DynamicParameters();
-                for (int i = 0; i < list.Cards.Count; i++)
+                foreach (var list in Lists)
                 {
-                    var card = list.Cards[i];
-                    // Each card adds one numbered pair of parameters. Two cards give "(
-                    // tcg_cards_product_id = @ProductId0 AND tcg_cards_subType = @SubType0 ) OR (
-                    // tcg_cards_product_id = @ProductId1 AND tcg_cards_subType = @SubType1 )".
-                    sql_card_ids += $"( tcg_cards_product_id = @ProductId{i} AND tcg_cards_subType = @SubType{i} )";
-                    sql_params.Add($"ProductId{i}", card.Card.tcg_cards_product_id);
-                    sql_params.Add($"SubType{i}", card.Card.tcg_cards_subType);
-                    if (i < list.Cards.Count - 1)
+                    // Lists with no cards are skipped, so the WHERE clause is never left empty.
+                    if (list.Cards.Count == 0) continue;
+
+                    // Build the SQL query
+                    string sql_card_ids = string.Empty;
+                    var sql_params = new DynamicParameters();
+                    for (int i = 0; i < list.Cards.Count; i++)
                     {
-                        sql_card_ids += " OR ";
+                        var card = list.Cards[i];
+                        // Each card adds one numbered pair of parameters. Two cards give "(
+                        // tcg_cards_product_id = @ProductId0 AND tcg_cards_subType = @SubType0 ) OR (
+                        // tcg_cards_product_id = @ProductId1 AND tcg_cards_subType = @SubType1 )".
+                        sql_card_ids += $"( tcg_cards_product_id = @ProductId{i} AND tcg_cards_subType = @SubType{i} )";
+                        sql_params.Add($"ProductId{i}", card.Card.tcg_cards_product_id);
+                        sql_params.Add($"SubType{i}", card.Card.tcg_cards_subType);
+                        if (i < list.Cards.Count - 1)
+                        {
+                            sql_card_ids += " OR ";
+                        }
+                    }
+                    string sql_get_cards_from_list = "SELECT * FROM tcg_cards WHERE " + sql_card_ids;
+
+                    // Load the current rows of the list's cards
+                    var cards = await data_access.LoadData<CardsModel, dynamic>(sql_get_cards_from_list, sql_params);
+
+                    // Copy each fetched row's prices onto the list cards with the same product id and subType
+                    foreach (var card in cards)
+                    {
+                        foreach (var cardToUpdate in list.Cards.Where(x => x.Card.tcg_cards_product_id == card.tcg_cards_product_id && x.Card.tcg_cards_subType == card.tcg_cards_subType))
+                        {
+                            cardToUpdate.Card.tcg_cards_price_directLow = card.tcg_cards_price_directLow;
+                            cardToUpdate.Card.tcg_cards_price_low = card.tcg_cards_price_low;
+                            cardToUpdate.Card.tcg_cards_price_mid = card.tcg_cards_price_mid;
+                            cardToUpdate.Card.tcg_cards_price_high = card.tcg_cards_price_high;
+                            cardToUpdate.Card.tcg_cards_price_market = card.tcg_cards_price_market;
+                        }
                     }
                 }
-                string sql_get_cards_from_list = "SELECT * FROM tcg_cards WHERE " + sql_card_ids;
-
-                // Load the current rows of the list's cards
-                var cards = await data_access.LoadData<CardsModel, dynamic>(sql_get_cards_from_list, sql_params);
-
-                // Copy each fetched row's prices onto the list cards with the same product id and subType
-                foreach (var card in cards)
-                {
-                    foreach (var cardToUpdate in list.Cards.Where(x => x.Card.tcg_cards_product_id == card.tcg_cards_product_id && x.Card.tcg_cards_subType == card.tcg_cards_subType))
-                    {
-                        cardToUpdate.Card.tcg_cards_price_directLow = card.tcg_cards_price_directLow;
-                        cardToUpdate.Card.tcg_cards_price_low = card.tcg_cards_price_low;
-                        cardToUpdate.Card.tcg_cards_price_mid = card.tcg_cards_price_mid;
-                        cardToUpdate.Card.tcg_cards_price_high = card.tcg_cards_price_high;
-                        cardToUpdate.Card.tcg_cards_price_market = card.tcg_cards_price_market;
-                    }
-                }
+            }
+            catch (Exception ex)
+            {
+                app_controller.SaveActivity(ACTIVITIES.Error, ex.Message ?? "");
             }
         } 
 

@@ -37,7 +37,7 @@ namespace DataLibrary.Services
                     // Schedule notification for 1 week before
                     var notification1week = new NotificationRequest
                     {
-                        NotificationId = set.tcg_sets_id - 7,
+                        NotificationId = set.tcg_sets_id * 10 + 7,
                         Title = set.tcg_sets_name_display ?? "",
                         Subtitle = $"Releases on {set.tcg_sets_published:MMMM dd yyyy}!",
                         Description = $"{set.tcg_sets_name_display} drops in one week!",
@@ -69,7 +69,7 @@ namespace DataLibrary.Services
                     // Schedule notification for 1 day before
                     var notification1day = new NotificationRequest
                     {
-                        NotificationId = set.tcg_sets_id - 1,
+                        NotificationId = set.tcg_sets_id * 10 + 1,
                         Title = set.tcg_sets_name_display ?? "",
                         Subtitle = $"Releases on {set.tcg_sets_published:MMMM dd yyyy}!",
                         Description = $"{set.tcg_sets_name_display} drops tomorrow! Are you ready to Collect 'Em All!?",
@@ -152,17 +152,17 @@ namespace DataLibrary.Services
             }
 
             // Check if the notification is already scheduled
-            if (IsNotificationScheduled(notification.NotificationId).Result)
+            if (await IsNotificationScheduled(notification.NotificationId))
             {
                 return;
             }
 
             await LocalNotificationCenter.Current.Show(notification);
         }
-        public void CancelNotification(int notificationId)
+        public async Task CancelNotification(int notificationId)
         {
             // Check if the notification is already scheduled
-            if (!IsNotificationScheduled(notificationId).Result)
+            if (!await IsNotificationScheduled(notificationId))
             {
                 return;
             }

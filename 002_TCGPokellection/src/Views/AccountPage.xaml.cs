@@ -163,8 +163,8 @@ public partial class AccountPage : ContentPage
         await Task.Delay(1000);
 
         //Save to server
-        App.account_controller.SaveCollection_ToDB();
-        App.account_controller.SaveLists_ToDB();
+        await App.account_controller.SaveCollection_ToDB();
+        await App.account_controller.SaveLists_ToDB();
 
         loading.Close();
     }
