@@ -7,6 +7,8 @@ namespace TCGPokellection;
 public partial class InitializationPage : ContentPage
 {
 
+	bool rotate_logo = true;
+
 	/// <summary>
 	/// Startup page: spins the logo while Init runs the launch sequence, then navigates to the sets
 	/// page unless the version check fails.
@@ -73,13 +75,14 @@ public partial class InitializationPage : ContentPage
 
         // Absolute route replaces the stack, so back navigation cannot return to this page.
         await Shell.Current.GoToAsync("//SetsPage", false);
+		rotate_logo = false;
 	}
 
 
     private async void RotateAppLogo()
     {
-        // Loops for the life of the page; nothing ends it after navigation.
-        while (true)
+        // Loops until Init has navigated to the sets page.
+        while (rotate_logo)
         {
             await Task.Delay(250);
             await AppLogo_Image.RelRotateTo(360, 1000, Easing.CubicOut);

@@ -165,7 +165,8 @@ public class ListTests : AppTest
     [Fact]
     public async Task ViewList_CopyToClipboard_CopiesCards_EmptyListToastsNothingToCopy()
     {
-        var lists = await GoToLists(NewList("Binder", Entry(7, 2), Entry(4, 1, CardCondition.Moderately_Played)), NewList("Empty"));
+        var lists = await GoToLists(NewList("Binder", Entry(7, 2), Entry(4, 1, CardCondition.Moderately_Played)), NewList("Empty"),
+            NewList("Big", Enumerable.Range(1001, 26).Select(id => Entry(id)).ToArray()));
         var page = await Open(lists, "Binder");
 
         await Click(page, "Copy To Clipboard");
@@ -180,6 +181,14 @@ public class ListTests : AppTest
         await Until(() => Toast.ShownTexts.Count > toasts);
         Assert.Equal("Nothing to copy", Toast.ShownTexts[^1]);
         Assert.StartsWith("TOTAL: 3 cards", Device.ClipboardText);
+
+        // A list longer than one page is copied whole, before the rest is paged in.
+        await Ui(() => Shell.Current.GoToAsync(".."));
+        page = await Open(lists, "Big");
+        await Click(page, "Copy To Clipboard");
+        await Until(() => !Device.ClipboardText.StartsWith("TOTAL: 3 cards"));
+        Assert.StartsWith("TOTAL: 26 cards - $26.00\n1 Card 1001 1001 (NM)", Device.ClipboardText);
+        Assert.EndsWith("1 Card 1026 1026 (NM) - Scarlet & Violet: Scarlet & Violet\n", Device.ClipboardText);
     }
 
     [Fact]
@@ -253,6 +262,7 @@ public class ListTests : AppTest
 
         Assert.Equal("1 4 Moderately_Played, 3 7 Lightly_Played", Stored(App.account_controller.Lists[0]));
         Assert.Equal("1 4 Moderately_Played, 3 7 Lightly_Played", Stored((await DeviceLists())[0]));
+        Assert.Equal(new[] { "1x Koraidon ex 125/198", "3x Meowscarada ex 015/193" }, await CardRows(page));
     }
 
     [Fact]

@@ -39,6 +39,7 @@ public class ShellTests : UserTest
         Assert.Equal(shown, CrossMauiMTAdmob.Current.InterstitialsShown);
         await IntoExpansionsAndBack(sets);
         await Until(() => CrossMauiMTAdmob.Current.InterstitialsShown == shown + 1);
+        Assert.Single(await Ui(() => Host.FindAll<MTAdView>(Ads(sets)).ToList()));
 
         var billing = (InAppBillingImplementation)CrossInAppBilling.Current;
         billing.AddPurchase(App.app_controller.RemoveAdsProductId);

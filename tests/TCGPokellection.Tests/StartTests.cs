@@ -23,6 +23,19 @@ public class StartTests : AppTest
     }
 
     [Fact]
+    public async Task Start_StopsSpinningTheLogo_OnceOnTheSetsPage()
+    {
+        await Launch();
+        var logo = Named<Image>(await Page<InitializationPage>(), "AppLogo_Image");
+        await Page<TCGPokellection.Views.SetsPage>();
+        await Task.Delay(1000);
+        var turns = new List<double>();
+        for (int i = 0; i < 5; i++, await Task.Delay(150))
+            turns.Add(await Ui(() => logo.Rotation));
+        Assert.Single(turns.Distinct());
+    }
+
+    [Fact]
     public async Task Start_SignsSavedUserIn_AndLoadsCollectionAndListsFromDatabase()
     {
         var account = await SignedUp();

@@ -95,8 +95,8 @@ public partial class Popup_Signin_Page : Popup
             PopupResult<string> result = new PopupResult<string>("success");
             App.app_controller.SaveActivity(DataLibrary.ACTIVITIES.Login, (App.account_controller.User.Email ?? ""));
             // How the popup closes depends on the page beneath: ManageAccountPage receives a
-            // "success" result, SetsPage refreshes its collection value, and any other page leaves
-            // this popup open.
+            // "success" result, SetsPage refreshes its collection value, and any other page just
+            // closes it.
             Page current_page = Shell.Current.CurrentPage;
             if (current_page.GetType() == typeof(ManageAccountPage))
             {
@@ -105,6 +105,10 @@ public partial class Popup_Signin_Page : Popup
             else if (current_page.GetType() == typeof(SetsPage))
             {
                 (current_page as SetsPage).UpdateCollectionValue();
+                Close();
+            }
+            else
+            {
                 Close();
             }
         }

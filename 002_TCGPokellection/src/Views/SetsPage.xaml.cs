@@ -93,6 +93,7 @@ public partial class SetsPage : ContentPage
 				AdSize = Plugin.MauiMTAdmob.Extra.BannerSize.SmartBanner
 			};
 
+			AdContainer.Clear();
 			AdContainer.Add(ad);
 
 			App.app_controller.SaveActivity(ACTIVITIES.Advertisement_Banner, "Page: SetsPage");

@@ -209,7 +209,7 @@ public partial class ViewListPage : ContentPage, IQueryAttributable
     }
     /// <summary>
     /// Runs on each navigation to the page. When ads are off the container is cleared, and
-    /// otherwise a new banner is added each time.
+    /// otherwise its banner is replaced by a new one.
     /// </summary>
     public async void HandleAds()
     {
@@ -232,6 +232,7 @@ public partial class ViewListPage : ContentPage, IQueryAttributable
                 AdsId = App.app_controller.admob_bannerID_Android,
                 AdSize = Plugin.MauiMTAdmob.Extra.BannerSize.SmartBanner,
             };
+            AdContainer.Clear();
             AdContainer.Add(ad);
 
             App.app_controller.SaveActivity(ACTIVITIES.Advertisement_Banner, $"Page: {nameof(ViewListPage)}");
@@ -286,8 +287,8 @@ public partial class ViewListPage : ContentPage, IQueryAttributable
 
     async Task CopyListToClipboard()
     {
-        // Only cards already paged into List are copied, not every card in FullList.
-        if (List == null || List.Cards.Count == 0)
+        // Every card in FullList is copied, not only those already paged into List.
+        if (FullList == null || FullList.Cards.Count == 0)
         {
             await Toast.Make("Nothing to copy", CommunityToolkit.Maui.Core.ToastDuration.Short).Show();
             return;
@@ -295,8 +296,8 @@ public partial class ViewListPage : ContentPage, IQueryAttributable
 
         StringBuilder sb = new StringBuilder();
         // The C format writes the value as currency using the current culture.
-        sb.AppendLine($"TOTAL: {List.Display_ListCount} cards - {List.Display_ListValue:C}");
-        foreach (ListCardsModel item in List.Cards)
+        sb.AppendLine($"TOTAL: {FullList.Display_ListCount} cards - {FullList.Display_ListValue:C}");
+        foreach (ListCardsModel item in FullList.Cards)
             sb.AppendLine($"{item.Quantity} {item.Card.tcg_CardsPage_DisplayName} ({item.Display_Condition_Abbreviation.Replace(" ", "")}) - {item.Card.CardSet}: {item.Card.CardExpansion}");
 
         await Clipboard.SetTextAsync(sb.ToString());
@@ -322,9 +323,11 @@ public partial class ViewListPage : ContentPage, IQueryAttributable
 
                 // After a successful edit, the card is taken off the page only when the stored
                 // list has no card with the same card id and condition. That covers a card removed
-                // in the popup.
+                // in the popup; an entry merged into the edited card has left FullList and goes too.
                 if(App.account_controller.Lists.Where(x => x.Id == FullList.Id).FirstOrDefault().Cards.Where(x => x.Card.tcg_cards_id == listCard.Card.tcg_cards_id && x.Condition == listCard.Condition).FirstOrDefault() == null)
                     List.Cards.Remove(listCard);
+                foreach (var merged in List.Cards.Where(x => !FullList.Cards.Contains(x)).ToList())
+                    List.Cards.Remove(merged);
             }
         }
         // Clearing the selection lets the same card be tapped again to reopen its details.
