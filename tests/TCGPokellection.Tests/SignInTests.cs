@@ -75,6 +75,17 @@ public abstract class UserTest : AppTest
 [Collection("Database")]
 public class SignInTests : UserTest
 {
+    /// <summary>Starts signed out and taps the sign-in popup's link: the popup it opens, once the sign-in popup has closed.</summary>
+    static async Task<T> FromSignIn<T>(string link) where T : Popup
+    {
+        await Start();
+        var signin = await Shown<Popup_Signin_Page>();
+        await Ui(() => TapText(signin, link));
+        var popup = await Shown<T>();
+        Assert.False(Open(signin));
+        return popup;
+    }
+
     [Fact]
     public async Task SignIn_RefusesEmptyFields_AlertsAWrongPassword_ThenLoadsTheUsersCollectionAndLists()
     {
@@ -129,11 +140,7 @@ public class SignInTests : UserTest
         string email = NewEmail();
         try
         {
-            await Start();
-            var signin = await Shown<Popup_Signin_Page>();
-            await Ui(() => TapText(signin, "No account yet? Create one"));
-            var popup = await Shown<Popup_CreateAccount_Page>();
-            Assert.False(Open(signin));
+            var popup = await FromSignIn<Popup_CreateAccount_Page>("No account yet? Create one");
             Host.Dialogs.Clear();
 
             await Ui(() => Click(popup, "Create Account"));
@@ -171,11 +178,7 @@ public class SignInTests : UserTest
         var account = await SignedUp();
         try
         {
-            await Start();
-            var signin = await Shown<Popup_Signin_Page>();
-            await Ui(() => TapText(signin, "Forgot password?"));
-            var popup = await Shown<Popup_ForgotPassword_Page>();
-            Assert.False(Open(signin));
+            var popup = await FromSignIn<Popup_ForgotPassword_Page>("Forgot password?");
 
             await Ui(() => { Field(popup, "Email_Entry").Text = "not-an-email"; Click(popup, "Send Link"); });
             Assert.Equal("Please enter a valid email", await Ui(() => Field(popup, "Email_Entry").ValidationMessage));
