@@ -1,7 +1,7 @@
 #!/bin/bash
 # Database for development and tests: installs MariaDB from Debian's packages if it is missing,
 # starts it, and recreates the tcg_pokellection database and its user tcg (password tcg) with
-# 001_DataLibrary/schema.sql and the sample catalogue stubs/db/sample.sql. Run as root; every run
+# DataLibrary/schema.sql and the sample catalogue stubs/db/sample.sql. Run as root; every run
 # starts again from the sample data.
 set -euo pipefail
 root="$(cd "$(dirname "$0")/../.." && pwd)"
@@ -30,6 +30,6 @@ ALTER USER 'tcg'@'127.0.0.1' IDENTIFIED BY 'tcg';
 GRANT ALL PRIVILEGES ON tcg_pokellection.* TO 'tcg'@'localhost';
 GRANT ALL PRIVILEGES ON tcg_pokellection.* TO 'tcg'@'127.0.0.1';
 SQL
-mariadb tcg_pokellection < "$root/001_DataLibrary/schema.sql"
+mariadb tcg_pokellection < "$root/DataLibrary/schema.sql"
 mariadb tcg_pokellection < "$root/stubs/db/sample.sql"
 echo "MariaDB ready: database tcg_pokellection loaded with the sample data"
