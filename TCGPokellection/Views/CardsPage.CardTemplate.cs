@@ -1,8 +1,5 @@
 namespace TCGPokellection.Views;
 
-// =============================================
-// CardsPage.xaml.cs - Code-Behind Principal
-// =============================================
 using CommunityToolkit.Maui.Converters;
 using DataLibrary.Models;
 using FFImageLoading.Maui;
@@ -12,7 +9,6 @@ using Microsoft.Maui.Devices;
 /// <summary>
 /// Página de visualización de cartas con los SubTipos de cartas en el listview
 /// </summary>
-#pragma warning disable RCS1021
 public partial class CardsPage
 {
     // Plantilla de carta para la vista en cuadrícula
