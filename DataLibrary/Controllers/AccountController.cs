@@ -312,9 +312,9 @@ namespace DataLibrary.Controllers
             {
                 var collectionJson = JsonSerializer.Serialize(DeviceCollection);
                 var sql_update_collection = "UPDATE users_collections SET Collection = @CollectionString WHERE UserId = @Uid";
-                var paras_update_collection = new { CollectionString = collectionJson, Uid = User.Id };
+                var params_update_collection = new { CollectionString = collectionJson, Uid = User.Id };
                 // The task is awaited, so this catch also sees the update's errors.
-                await Task.Run(() => data_access.SaveData_ReturnId<dynamic>(sql_update_collection, paras_update_collection));
+                await Task.Run(() => data_access.SaveData_ReturnId<dynamic>(sql_update_collection, params_update_collection));
             }
             catch (Exception ex)
             {
@@ -404,10 +404,10 @@ namespace DataLibrary.Controllers
             foreach (var card in cards)
             {
                 // See if the card is already listed
-                var t = DeviceCollection.FirstOrDefault(x => x.card.tcg_cards_id == card.tcg_cards_id);
+                var existing_card = DeviceCollection.FirstOrDefault(x => x.card.tcg_cards_id == card.tcg_cards_id);
                 // Cards already in the collection keep their quantity. Only new ids are added,
                 // with quantity 1.
-                if (t is null)
+                if (existing_card is null)
                 {
                     // Save a new instance of the card model
                     var new_card = new DeviceCollectionModel
@@ -428,10 +428,10 @@ namespace DataLibrary.Controllers
             foreach (var card in cards)
             {
                 // See if the card is already listed
-                var new_card = DeviceCollection.FirstOrDefault(x => x.card.tcg_cards_id == card.tcg_cards_id);
-                if (new_card is not null)
+                var existing_card = DeviceCollection.FirstOrDefault(x => x.card.tcg_cards_id == card.tcg_cards_id);
+                if (existing_card is not null)
                 {
-                    DeviceCollection.Remove(new_card);
+                    DeviceCollection.Remove(existing_card);
                 }
             }
             // Saves even when no card matched.
@@ -465,8 +465,8 @@ namespace DataLibrary.Controllers
             {
                 var listsJson = JsonSerializer.Serialize(Lists);
                 var sql_update_lists = "UPDATE users_lists SET Lists = @ListString WHERE UserId = @Uid";
-                var paras_update_lists = new { ListString = listsJson, Uid = User.Id };
-                await Task.Run(() => data_access.SaveData_ReturnId<dynamic>(sql_update_lists, paras_update_lists));
+                var params_update_lists = new { ListString = listsJson, Uid = User.Id };
+                await Task.Run(() => data_access.SaveData_ReturnId<dynamic>(sql_update_lists, params_update_lists));
             }
             catch (Exception ex)
             {
@@ -550,16 +550,16 @@ namespace DataLibrary.Controllers
         public async Task AddCardToList(ListModel list, ListCardsModel card)
         {
             // Lists are matched by Name here but by Id when deleting or removing.
-            var ll = Lists.FirstOrDefault(x => x.Name == list.Name);
+            var stored_list = Lists.FirstOrDefault(x => x.Name == list.Name);
 
             // A card entry is identified by card id plus condition, so the same card in two
             // conditions gets two entries.
-            var l_card = ll?.Cards.FirstOrDefault(x => x.Card.tcg_cards_id == card.Card.tcg_cards_id && x.Condition == card.Condition);
+            var stored_card = stored_list?.Cards.FirstOrDefault(x => x.Card.tcg_cards_id == card.Card.tcg_cards_id && x.Condition == card.Condition);
 
-            if (l_card is null)
-                ll?.Cards.Add(card);
+            if (stored_card is null)
+                stored_list?.Cards.Add(card);
             else
-                l_card.Quantity += card.Quantity;
+                stored_card.Quantity += card.Quantity;
 
             await SaveLists();
         }
@@ -567,13 +567,13 @@ namespace DataLibrary.Controllers
 
         public async Task RemoveCardFromList(ListModel list, ListCardsModel card)
         {
-            var ll = Lists.FirstOrDefault(x => x.Id == list.Id);
-            if (ll is not null)
+            var stored_list = Lists.FirstOrDefault(x => x.Id == list.Id);
+            if (stored_list is not null)
             {
-                var l_card = ll.Cards.FirstOrDefault(c => c.Card.tcg_cards_id == card.Card.tcg_cards_id && c.Condition == card.Condition);
-                if (l_card is not null)
+                var stored_card = stored_list.Cards.FirstOrDefault(c => c.Card.tcg_cards_id == card.Card.tcg_cards_id && c.Condition == card.Condition);
+                if (stored_card is not null)
                 {
-                    ll.Cards.Remove(l_card);
+                    stored_list.Cards.Remove(stored_card);
                     await SaveLists();
                 }
             }

@@ -15,15 +15,15 @@ namespace DataLibrary.Models
             get
             {
                 // Without a release date, today's date is shown.
-                DateTime theFinalDateTime = DateTime.Now;
+                DateTime shown_date = DateTime.Now;
                 if (release_date != null)
                 {
                     // Only year, month and day are kept, so any time part is dropped.
-                    theFinalDateTime = new DateTime((int)release_date.Value.Year, (int)release_date.Value.Month, (int)release_date.Value.Day);
+                    shown_date = new DateTime((int)release_date.Value.Year, (int)release_date.Value.Month, (int)release_date.Value.Day);
                 }
                 // The month name follows the current culture. Example: 5 March 2023 gives
                 // "Released on March 05, 2023."
-                return $"Released on {theFinalDateTime.ToString("MMMM dd, yyyy")}.";
+                return $"Released on {shown_date.ToString("MMMM dd, yyyy")}.";
             }
         }
         public string Display_TotalExpansions

@@ -30,11 +30,11 @@ public partial class Popup_AddCardToListPage : Popup
 		get { return is_new_card; }
 	}
 
-	private bool quanity_is_zero = false;
+	private bool quantity_is_zero = false;
 	public bool QuantityIsZero
 	{
-		set { quanity_is_zero = value; OnPropertyChanged(nameof(QuantityIsZero)); }
-		get { return quanity_is_zero; }
+		set { quantity_is_zero = value; OnPropertyChanged(nameof(QuantityIsZero)); }
+		get { return quantity_is_zero; }
 	}
 
 	private int quantity = 1;

@@ -81,8 +81,8 @@ public partial class Popup_Signin_Page : Popup
         }
         // A loading popup covers the sign-in and data loads and is closed at the end on both
         // paths.
-        Popup_LoadingPage popup = new Popup_LoadingPage();
-        Application.Current.MainPage.ShowPopup(popup);
+        Popup_LoadingPage loading = new Popup_LoadingPage();
+        Application.Current.MainPage.ShowPopup(loading);
         // Both fields are trimmed, so surrounding spaces never reach the sign-in call.
         bool signin_success = await App.account_controller.Signin_EmailPassword(Email_Entry.Text.Trim(), Password_Entry.Text.Trim());
         if (signin_success)
@@ -117,7 +117,7 @@ public partial class Popup_Signin_Page : Popup
             await Application.Current.MainPage.DisplayAlert("Error", "Something went wrong, please try again later", "Okay");
             PageBusy = false;
         }
-        popup.Close();
+        loading.Close();
     }
 
     async Task ContinueAsGuest()

@@ -109,8 +109,8 @@ public partial class AccountPage : ContentPage
         if (PageBusy)
             return;
         PageBusy = true;
-        var p = new Popup_DeleteAccount_Page();
-        await this.ShowPopupAsync(p);
+        var delete_account_popup = new Popup_DeleteAccount_Page();
+        await this.ShowPopupAsync(delete_account_popup);
 
         PageBusy = false;
     }
@@ -123,9 +123,9 @@ public partial class AccountPage : ContentPage
         if(await DisplayAlert("Sign Out", "Are you sure you want to sign out?", "Confirm", "Cancel"))
         {
             //Save activity with email/name
-            var name = App.account_controller.User.Email;
+            var email = App.account_controller.User.Email;
             App.account_controller.Signout();
-            App.app_controller.SaveActivity(DataLibrary.ACTIVITIES.Logout, name ?? "");
+            App.app_controller.SaveActivity(DataLibrary.ACTIVITIES.Logout, email ?? "");
 
             await Shell.Current.GoToAsync("..");
         }

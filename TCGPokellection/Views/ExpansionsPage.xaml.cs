@@ -170,13 +170,13 @@ public partial class ExpansionsPage : ContentPage, IQueryAttributable
 
             if (owned.Any())
             {
-                float temp = 0;
+                float expansion_value = 0;
                 foreach (var owned_card in owned)
                 {
-                    temp += owned_card.card.tcg_cards_price_market * owned_card.Quantity;
+                    expansion_value += owned_card.card.tcg_cards_price_market * owned_card.Quantity;
                     total += owned_card.card.tcg_cards_price_market * owned_card.Quantity;
                 }
-                expansion.Display_TotalCollectionValue = $"{temp:C}";
+                expansion.Display_TotalCollectionValue = $"{expansion_value:C}";
             }
             else
             {

@@ -67,8 +67,8 @@ public partial class ManageAccountPage : ContentPage
 			var res = result as dynamic;
 			if (res.Action != null)
 			{
-				string? action2 = res.Action as string;
-				switch (action2)
+				string? popup_action = res.Action as string;
+				switch (popup_action)
 				{
 					case "success":
 						// Reloads the account and settings so the signed-in section replaces the

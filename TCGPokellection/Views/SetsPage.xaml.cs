@@ -169,15 +169,15 @@ public partial class SetsPage : ContentPage
 			var device_collection = App.account_controller.DeviceCollection.Where(x => x.card.CardSet == set.set_name && x.card.tcg_cards_is_product == 0).ToList();
 			if(device_collection.Any())
 			{
-				float itr = 0f;
+				float set_value = 0f;
 
 				foreach(var device_collection_card in device_collection)
 				{
-					itr += device_collection_card.card.tcg_cards_price_market * device_collection_card.Quantity;
+					set_value += device_collection_card.card.tcg_cards_price_market * device_collection_card.Quantity;
 					total_value += device_collection_card.card.tcg_cards_price_market * device_collection_card.Quantity;
 				}
 
-				set.Display_TotalCollectionValue = $"{itr:C}";
+				set.Display_TotalCollectionValue = $"{set_value:C}";
 			}
 			else
 			{
