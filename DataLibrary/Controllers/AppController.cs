@@ -415,9 +415,8 @@ namespace DataLibrary.Controllers
 
         private string GetUID()
         {
-            string uid = "";
             // Android only; a null id is hashed as an empty string.
-            uid = Android.Provider.Settings.Secure.GetString(Android.App.Application.Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId) ?? string.Empty;
+            string uid = Android.Provider.Settings.Secure.GetString(Android.App.Application.Context.ContentResolver, Android.Provider.Settings.Secure.AndroidId) ?? string.Empty;
             string hashedUid = string.Empty;
 
             using (SHA256 sha256 = SHA256.Create())

@@ -71,7 +71,7 @@ namespace DataLibrary.Models
                         suffix = "NM  ";
                         break;
                 }
-                return $"{suffix}";
+                return suffix;
             }
         }
         public Color Display_Condition_Color
@@ -132,7 +132,6 @@ namespace DataLibrary.Models
         {
             get
             {
-                float valuedCard = 0;
                 // Near_Mint and any unlisted condition keep the full market price. Example: market
                 // 10.00 at Moderately_Played gives 10.00 * 0.6 = 6.00. A negative market price
                 // passes through unclamped. These multipliers are repeated in
@@ -153,8 +152,7 @@ namespace DataLibrary.Models
                         cond = 0.06f;
                         break;
                 }
-                valuedCard += Card.tcg_cards_price_market * cond;
-                return valuedCard;
+                return Card.tcg_cards_price_market * cond;
             }
         }
         public bool Display_ConditionPriceFlagged

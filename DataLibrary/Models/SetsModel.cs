@@ -19,7 +19,7 @@ namespace DataLibrary.Models
                 if (release_date != null)
                 {
                     // Only year, month and day are kept, so any time part is dropped.
-                    shown_date = new DateTime((int)release_date.Value.Year, (int)release_date.Value.Month, (int)release_date.Value.Day);
+                    shown_date = new DateTime(release_date.Value.Year, release_date.Value.Month, release_date.Value.Day);
                 }
                 // The month name follows the current culture. Example: 5 March 2023 gives
                 // "Released on March 05, 2023."

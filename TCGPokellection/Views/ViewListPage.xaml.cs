@@ -376,11 +376,11 @@ public partial class ViewListPage : ContentPage, IQueryAttributable
                 case "Condition: Best to Worse":
                     // This sorts on the Condition enum's number, so higher values come first here.
                     // The meaning of best and worst follows the enum's order.
-                    resorted_list.Cards = new ObservableCollection<ListCardsModel>(resorted_list.Cards.OrderByDescending(x => (int)x.Condition).ToList());
+                    resorted_list.Cards = new ObservableCollection<ListCardsModel>(resorted_list.Cards.OrderByDescending(x => x.Condition).ToList());
                     break;
 
                 case "Condition: Worst to Best":
-                    resorted_list.Cards = new ObservableCollection<ListCardsModel>(resorted_list.Cards.OrderBy(x => (int)x.Condition).ToList());
+                    resorted_list.Cards = new ObservableCollection<ListCardsModel>(resorted_list.Cards.OrderBy(x => x.Condition).ToList());
                     break;
 
                 case "Price: Low to High":
