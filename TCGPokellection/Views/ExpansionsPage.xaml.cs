@@ -150,7 +150,7 @@ public partial class ExpansionsPage : ContentPage, IQueryAttributable
             ["load_data"] = true
         };
         
-        await Shell.Current.GoToAsync($"CardsPage", true, parameters);
+        await Shell.Current.GoToAsync(nameof(CardsPage), true, parameters);
 
         App.app_controller.AdActionClicked(1);
         PageBusy = false;

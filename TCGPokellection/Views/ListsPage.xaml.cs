@@ -149,7 +149,7 @@ public partial class ListsPage : ContentPage
         // Not cleared after navigating; OnAppearing runs Init, which clears it.
         PageBusy = true;
 
-        await Shell.Current.GoToAsync($"ViewListPage", true,
+        await Shell.Current.GoToAsync(nameof(ViewListPage), true,
                new Dictionary<string, object>
                {
                         ["list"] = list

@@ -89,7 +89,7 @@ public partial class ManageAccountPage : ContentPage
 	}
 	private async Task GoTo_AccountPage()
 	{
-		await Shell.Current.GoToAsync("AccountPage", true);
+		await Shell.Current.GoToAsync(nameof(AccountPage), true);
 	}
 	private async Task Toggle_ShowVariants()
 	{
